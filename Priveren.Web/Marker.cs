@@ -1,0 +1,1 @@
+namespace Priveren.Web { public class Marker {} }

@@ -1,0 +1,1 @@
+namespace IMailAPI_NET { public class Marker {} }
