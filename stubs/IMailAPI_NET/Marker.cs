@@ -1,1 +1,0 @@
-namespace IMailAPI_NET { public class Marker {} }
