@@ -1,0 +1,7 @@
+namespace Priveren.Web.Mail
+{
+    public interface IPhoneNumber
+    {
+        string Number { get; }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+
+namespace Priveren.Web.Mail
+{
+	/// <summary>A file attached to a message.</summary>
+	public class NimAttachment : IAttachment
+	{
+		private string fileName;
+		private string contentType;
+		private string partReference;
+		private string encoding;
+		private byte[] content = new byte[0];
+
+		/// <param name="partReference">The part number in a read message; "" for a new attachment.</param>
+		/// <param name="encoding">The part's Content-Transfer-Encoding in a read message; "" for a new attachment.</param>
+		public NimAttachment(string fileName, string contentType, string partReference, string encoding)
+		{
+			this.fileName = fileName;
+			this.contentType = contentType;
+			this.partReference = partReference;
+			this.encoding = encoding;
+		}
+
+		public string FileName
+		{
+			get { return fileName; }
+		}
+
+		public string ContentType
+		{
+			get { return contentType; }
+		}
+
+		public string PartReference
+		{
+			get { return partReference; }
+		}
+
+		public string Encoding
+		{
+			get { return encoding; }
+		}
+
+		/// <summary>The decoded bytes.</summary>
+		public byte[] Content
+		{
+			get { return content; }
+			set { content = value; }
+		}
+	}
+}

@@ -1,1 +1,0 @@
-namespace Priveren.Web { public class Marker {} }
