@@ -230,8 +230,10 @@ using Priveren.Web.Resources;
             }
             else
             {
-                hdnFolder.Value = (Session["Folder"]).ToString();
-                hdnSeqnum.Value = (Session["SequenceNumber"]).ToString();
+                if (Session["Folder"] != null)
+                    hdnFolder.Value = (Session["Folder"]).ToString();
+                if (Session["SequenceNumber"] != null)
+                    hdnSeqnum.Value = (Session["SequenceNumber"]).ToString();
             }
             hdnAttachmentClicked.Value = "false";
 

@@ -386,7 +386,7 @@ namespace Priveren.Web.Client
 				String userName = user.Name;
 				if(Request["pageSize"] != null)
 				{
-					Session["PageSize"] = Convert.ToInt32(Request["pageSize"]);
+					Session["num_messages_per_page"] = Convert.ToInt32(Request["pageSize"]);
 				}
 				if(Request["frameHeight"] != null)
 				{

@@ -131,7 +131,7 @@ namespace Priveren.Web.Client
 			if (!this.Page.IsPostBack && iRuleID >= 0)
 			{
 				// get the rule
-				Rules ruleItem		= colRules[iRuleID];
+				IMailAPI_NET.Rules ruleItem		= colRules[iRuleID];
 				txtRuleName.Text	= ruleItem.Name;
 				// Any action text other than the five known names maps to an empty string.
 				ddlAction.Value		= TranslateActionToIndex(ruleItem.Action);
@@ -189,7 +189,7 @@ namespace Priveren.Web.Client
 				return dsRule;
 			}
 
-			Rules ruleItem	= colRules[iRuleID];
+			IMailAPI_NET.Rules ruleItem	= colRules[iRuleID];
 				
 			if (ruleItem == null)
 			{
@@ -502,7 +502,7 @@ namespace Priveren.Web.Client
 					{
 						// update a rule with these values
 						RulesCollection colRules = (RulesCollection)Session["RuleCollection"];
-						Rules ruleItem;
+						IMailAPI_NET.Rules ruleItem;
 						// An id of 0 or more edits an existing rule in place. Its elements are
 						// cleared so the posted rows fully replace them, in posted order.
 						if (iRuleID >= 0)

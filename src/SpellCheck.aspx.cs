@@ -321,7 +321,7 @@ namespace Priveren.Web.Client {
 		/// </summary>
 		private void LoadValues()
 		{
-			Spelling tempSpell = new Spelling();
+			Spelling tempSpell = SpellChecker;
 
 			// Current Text being Spell checked
 			if (CurrentText.Value.Length > 0)

@@ -92,8 +92,8 @@ public class UserOptionsAction : System.Web.UI.Page, IRequiresSessionState
 
     StringBuilder sbResult = new StringBuilder("<xml><result>");
     sbResult.AppendFormat("<Checked>{0}</Checked>", udUser.IsInfoMgr(sNewFolder));
-    sbResult.AppendFormat("<ForwardTo>{0}</ForwardTo>", udUser.GetInfoMgrForward(sNewFolder));
-    sbResult.AppendFormat("<Message>{0}</Message>", udUser.GetInfoMgr(sNewFolder));
+    sbResult.AppendFormat("<ForwardTo>{0}</ForwardTo>", Utility.XMLEncode(udUser.GetInfoMgrForward(sNewFolder)));
+    sbResult.AppendFormat("<Message>{0}</Message>", Utility.XMLEncode(udUser.GetInfoMgr(sNewFolder)));
     sbResult.Append("</result></xml>");
 
     return sbResult.ToString();

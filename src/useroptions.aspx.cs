@@ -226,8 +226,8 @@ namespace Priveren.Web.Client
 					ckAutoRespondEnable.Checked		= 
 						udUser.IsInfoMgr(strSelectedFolder);
 
-					txtAutoRespondForwardTo.Disabled= ckAutoRespondEnable.Checked;
-					txtAutoResponderMessage.Disabled= ckAutoRespondEnable.Checked;
+					txtAutoRespondForwardTo.Disabled= !ckAutoRespondEnable.Checked;
+					txtAutoResponderMessage.Disabled= !ckAutoRespondEnable.Checked;
 
 					txtAutoRespondForwardTo.Value	= 
 						udUser.GetInfoMgrForward(strSelectedFolder);
@@ -636,15 +636,15 @@ namespace Priveren.Web.Client
 			sb.Append(System.Environment.NewLine);
 			sb.Append("\tvar sParams = 'sectoken=" + sectoken + "&CallBack=1';");
 			sb.Append(System.Environment.NewLine);
-			sb.Append("\tsParams += '&ForwardTo=' + document.Form1.txtAutoRespondForwardTo.value;");
+			sb.Append("\tsParams += '&ForwardTo=' + encodeURIComponent(document.Form1.txtAutoRespondForwardTo.value);");
 			sb.Append(System.Environment.NewLine);
-			sb.Append("\tsParams += '&Message=' + document.Form1.txtAutoResponderMessage.value;");
+			sb.Append("\tsParams += '&Message=' + encodeURIComponent(document.Form1.txtAutoResponderMessage.value);");
 			sb.Append(System.Environment.NewLine);
 			sb.Append("\tsParams += '&Checked=' + document.Form1.ckAutoRespondEnable.checked;");
 			sb.Append(System.Environment.NewLine);
-			sb.Append("\tsParams += '&NewFolder=' + document.Form1.drpAutoRespondFolder.value;");
+			sb.Append("\tsParams += '&NewFolder=' + encodeURIComponent(document.Form1.drpAutoRespondFolder.value);");
 			sb.Append(System.Environment.NewLine);
-			sb.Append("\tsParams += '&OldFolder=' + document.Form1.hdnAutoRespondFolder.value;");
+			sb.Append("\tsParams += '&OldFolder=' + encodeURIComponent(document.Form1.hdnAutoRespondFolder.value);");
 			sb.Append(System.Environment.NewLine);
 			sb.Append("\tdocument.Form1.hdnAutoRespondFolder.value = document.Form1.drpAutoRespondFolder.value;");
 			sb.Append(System.Environment.NewLine);

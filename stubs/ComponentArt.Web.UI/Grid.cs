@@ -1,7 +1,8 @@
 // Stand-in for ComponentArt.Web.UI.Grid, the outside UI suite's data grid. Written from its callers
 // (Home, ContactsAddCompose, RulesAdd, Rules): the levels and columns come from the page markup, the
 // page sets HeadingText, SearchOnKeyPress and DataSource (a DataSet; its first table is shown) and
-// calls DataBind. Cell values are written as they come: the pages encode them before binding.
+// calls DataBind. Cell values are decoded once and written as HTML: the pages encode them for a grid
+// that decodes once (RulesAdd says so), and the browser decodes the rest.
 //
 // Markup:
 //   <ComponentArt:Grid id="grdRules" runat="server">
@@ -103,7 +104,7 @@ namespace ComponentArt.Web.UI
 				for (int i = 0; i < rows[r].Length; i++)
 				{
 					writer.Write(level.Columns[i].Visible ? "<td>" : "<td style=\"display:none\">");
-					writer.Write(rows[r][i]);
+					writer.Write(HttpUtility.HtmlDecode(rows[r][i]));
 					writer.Write("</td>");
 				}
 				writer.Write("</tr>");

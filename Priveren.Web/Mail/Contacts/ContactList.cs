@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using System.Web;
+using System.Net;
 
 namespace Priveren.Web.Mail
 {
@@ -43,8 +43,8 @@ namespace Priveren.Web.Mail
 
                 ContactInfo info = new ContactInfo();
                 info.id = contact.Id;
-                info.displayname = HTMLEncode ? HttpUtility.HtmlEncode(contact.DisplayName) : contact.DisplayName;
-                info.emailaddress = HTMLEncode ? HttpUtility.HtmlEncode(address) : address;
+                info.displayname = HTMLEncode ? WebUtility.HtmlEncode(contact.DisplayName) : contact.DisplayName;
+                info.emailaddress = HTMLEncode ? WebUtility.HtmlEncode(address) : address;
                 list.Add(info);
             }
             return list;

@@ -1,0 +1,1 @@
+msglistwpreview.aspx
