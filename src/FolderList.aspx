@@ -3,6 +3,12 @@
 <html>
 <head>
 <meta id="metaRefresh" runat="server" />
+<style type="text/css">
+/* FolderList.aspx.cs sizes the links at 7 pixels a character, too narrow for this font: they take their text's width. */
+#lnkNewMbox, #lnkRenameMBox, #lnkDeleteMBox { width: auto !important; margin-right: 0.5em; }
+/* The selected folder, which New, Rename and Delete act on. */
+#treeBox .selected { background: #cde; }
+</style>
 <script type="text/javascript" src="stubs/Prototype/prototype.js"></script>
 <script type="text/javascript" src="stubs/FolderTree/foldertree.js"></script>
 <script type="text/javascript" src="script/folderlist.js"></script>

@@ -11,6 +11,15 @@ namespace ASP
 	public class global_asax : System.Web.HttpApplication
 	{
 		/// <summary>
+		/// Mono names the charset in Content-Type only once Response.Charset has been set or read;
+		/// without it browsers read the pages, and post their forms, as windows-1252.
+		/// </summary>
+		protected void Application_BeginRequest(object sender, EventArgs e)
+		{
+			Response.Charset = Response.ContentEncoding.WebName;
+		}
+
+		/// <summary>
 		/// Keeps the last error in Session["LastException"] for error.aspx; customErrors then
 		/// redirects there.
 		/// </summary>

@@ -8,8 +8,9 @@
 <style type="text/css">tr.selected { background: #cde; }</style>
 <script type="text/javascript">
 // The grid's rows are conditions (Field, Comparison, SearchText, MatchCase) with an AND or OR row
-// (SearchText only) between two of them. SearchText cells hold the text HTML-encoded once, as the
-// page binds it; lnkSave_Click decodes it once.
+// (SearchText only) between two of them. SearchText cells show the plain text (the page binds it
+// encoded twice, the grid decodes it once and the browser once); BuildXML encodes it once again,
+// as lnkSave_Click decodes it once.
 var sEnterMailboxName, sEnterEmailAddress, newKey = 0;
 function el(id) { return document.getElementById(id); }
 function htmlEncode(s) { return s.replace(/&/g, '&amp;').replace(/</g, '&lt;').replace(/>/g, '&gt;').replace(/"/g, '&quot;'); }
@@ -41,7 +42,7 @@ function AddCondition() {
 	if (text.replace(/\s/g, '') == '') { alert(sRulesBlankSearchStringMsg); return; }
 	var last = lastRow();
 	if (last && !isConjunction(last)) AddConjunctionRow(el('selConjunction').value);
-	grdRules.addRow('n' + newKey++, ['', el('selField').value, el('selCompare').value, htmlEncode(text), el('chkMatchCase').checked ? sYes : sNo]);
+	grdRules.addRow('n' + newKey++, ['', el('selField').value, el('selCompare').value, text, el('chkMatchCase').checked ? sYes : sNo]);
 	el('txtSearch').value = '';
 }
 function AddConjunction() {
@@ -77,7 +78,7 @@ function BuildXML() {
 			xml += '<row andor="1" field="" compare="" match="" searchtext="' + xmlAttr(rows[i][3]) + '"/>';
 		else
 			xml += '<row andor="0" field="' + xmlAttr(rows[i][1]) + '" compare="' + xmlAttr(rows[i][2]) + '" match="' + xmlAttr(rows[i][4])
-				+ '" searchtext="' + xmlAttr(encodeURIComponent(rows[i][3])) + '"/>';
+				+ '" searchtext="' + xmlAttr(encodeURIComponent(htmlEncode(rows[i][3]))) + '"/>';
 	}
 	el('XMLRule').value = xml + '</rule>';
 	return true;

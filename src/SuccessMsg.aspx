@@ -2,7 +2,9 @@
 <!DOCTYPE html>
 <html>
 <head><title>Message sent</title></head>
-<body>
+<body onload="setTimeout(function () { viewMessageList(' '); }, 3000);">
+<%-- lblNoClickMsg says the window closes, or the message list comes back, shortly: viewMessageList
+     (SuccessMsg.aspx.cs) does that. --%>
 <form id="Form1" runat="server">
 <input type="hidden" id="hdnCloseWindow" runat="server" />
 <h3><asp:Label id="lblSentMessage" runat="server" /></h3>

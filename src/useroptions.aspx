@@ -97,5 +97,10 @@ function UpdateAR(transport) {
 <h3><asp:Label id="lblUserVacationMsgText" runat="server" /></h3>
 <p><asp:CheckBox id="ckVacationMessageEnable" runat="server" /><br /><textarea id="txtVacationMessage" runat="server" rows="5" cols="60"></textarea></p>
 </form>
+<script type="text/javascript">
+// The form renders with its id but no name, so document.Form1, which this page's script and the
+// script useroptions.aspx.cs writes use, is set here.
+document.Form1 = document.getElementById('Form1');
+</script>
 </body>
 </html>
