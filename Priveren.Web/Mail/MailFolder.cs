@@ -114,14 +114,10 @@ namespace Priveren.Web.Mail
 			return MimeMessage.Load(messages[(int)seq - 1].Path);
 		}
 
-		/// <param name="date">When given, the message's time in the folder (the file's time).</param>
+		/// <param name="date">Not used.</param>
 		public void AppendMessage(string flags, DateTime? date, byte[] raw)
 		{
-			string path = Store(AddFlags("", flags), raw);
-			if (date.HasValue)
-			{
-				File.SetLastWriteTime(path, date.Value);
-			}
+			Store(AddFlags("", flags), raw);
 		}
 
 		public void CopyMessage(string destFolder, string seqList)
@@ -193,14 +189,12 @@ namespace Priveren.Web.Mail
 			}
 		}
 
-		// Writes a message as the folder's next uid; returns its file.
-		private string Store(string flags, byte[] raw)
+		// Writes a message as the folder's next uid.
+		private void Store(string flags, byte[] raw)
 		{
 			List<MessageFile> messages = Messages();
 			long uid = messages.Count == 0 ? 1 : messages[messages.Count - 1].Uid + 1;
-			string path = FilePath(uid, flags);
-			File.WriteAllBytes(path, raw);
-			return path;
+			File.WriteAllBytes(FilePath(uid, flags), raw);
 		}
 
 		private string FilePath(long uid, string flags)

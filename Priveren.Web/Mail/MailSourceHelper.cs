@@ -77,23 +77,13 @@ namespace Priveren.Web.Mail
 			{
 				return null;
 			}
-			string[] parts = relPath.Split('/');
-			if (IsInbox(parts[0]))
-			{
-				parts[0] = InboxName;
-			}
-			return new MailFolder(this, string.Join("/", parts));
+			return new MailFolder(this, string.Join("/", Parts(relPath, InboxName)));
 		}
 
 		/// <summary>The folder on disk of a folder name ("INBOX/Work" is Main/Work).</summary>
 		internal string PathOf(string relPath)
 		{
-			string[] parts = relPath.Split('/');
-			if (IsInbox(parts[0]))
-			{
-				parts[0] = InboxFolder;
-			}
-			return Path.Combine(user.TopDirectory, string.Join(Path.DirectorySeparatorChar.ToString(), parts));
+			return Path.Combine(user.TopDirectory, string.Join(Path.DirectorySeparatorChar.ToString(), Parts(relPath, InboxFolder)));
 		}
 
 		/// <summary>The folders (MailFolder) in a folder on disk, by name.</summary>
@@ -117,10 +107,16 @@ namespace Priveren.Web.Mail
 			return folders;
 		}
 
-		private static bool IsInbox(string name)
+		// The parts of a folder name, the inbox ("INBOX" or "Main", any case) named inbox.
+		private static string[] Parts(string relPath, string inbox)
 		{
-			return string.Equals(name, InboxName, StringComparison.OrdinalIgnoreCase)
-				|| string.Equals(name, InboxFolder, StringComparison.OrdinalIgnoreCase);
+			string[] parts = relPath.Split('/');
+			if (string.Equals(parts[0], InboxName, StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(parts[0], InboxFolder, StringComparison.OrdinalIgnoreCase))
+			{
+				parts[0] = inbox;
+			}
+			return parts;
 		}
 	}
 }

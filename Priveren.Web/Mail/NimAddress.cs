@@ -55,15 +55,10 @@ namespace Priveren.Web.Mail
 			return name + " <" + emailAddress + ">";
 		}
 
-		/// <summary>The account's sender address: its full name and mail address (name@domain when it has none).</summary>
+		/// <summary>The account's sender address: its full name and mail address.</summary>
 		public static NimAddress BuildFromAddress(UserData user, string charSet)
 		{
-			string address = user.MailAddress;
-			if (address == null || address.Length == 0)
-			{
-				address = user.Name.IndexOf('@') >= 0 ? user.Name : user.Name + "@" + user.Domain;
-			}
-			return new NimAddress(user.FullName, address, charSet);
+			return new NimAddress(user.FullName, user.MailAddress, charSet);
 		}
 
 		/// <summary>

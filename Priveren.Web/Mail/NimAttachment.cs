@@ -8,17 +8,15 @@ namespace Priveren.Web.Mail
 		private string fileName;
 		private string contentType;
 		private string partReference;
-		private string encoding;
 		private byte[] content = new byte[0];
 
 		/// <param name="partReference">The part number in a read message; "" for a new attachment.</param>
-		/// <param name="encoding">The part's Content-Transfer-Encoding in a read message; "" for a new attachment.</param>
+		/// <param name="encoding">Not used.</param>
 		public NimAttachment(string fileName, string contentType, string partReference, string encoding)
 		{
 			this.fileName = fileName;
 			this.contentType = contentType;
 			this.partReference = partReference;
-			this.encoding = encoding;
 		}
 
 		public string FileName
@@ -34,11 +32,6 @@ namespace Priveren.Web.Mail
 		public string PartReference
 		{
 			get { return partReference; }
-		}
-
-		public string Encoding
-		{
-			get { return encoding; }
 		}
 
 		/// <summary>The decoded bytes.</summary>

@@ -39,7 +39,6 @@ namespace Priveren.Web.Mail
 		public IAddress ReplyTo
 		{
 			get { return replyTo; }
-			set { replyTo = value; }
 		}
 
 		public ArrayList To
@@ -89,7 +88,6 @@ namespace Priveren.Web.Mail
 
 		public string PlainText
 		{
-			get { return plainText; }
 			set { plainText = value ?? ""; }
 		}
 
@@ -234,8 +232,7 @@ namespace Priveren.Web.Mail
 					continue;
 				}
 				string fileName = mimePart != null ? mimePart.FileName : part.Value.ContentDisposition != null ? part.Value.ContentDisposition.FileName : null;
-				string transferEncoding = (part.Value.Headers[HeaderId.ContentTransferEncoding] ?? "").Trim().ToLowerInvariant();
-				NimAttachment attachment = new NimAttachment(fileName ?? "", part.Value.ContentType.MimeType, part.Key, transferEncoding);
+				NimAttachment attachment = new NimAttachment(fileName ?? "", part.Value.ContentType.MimeType, part.Key, "");
 				if (mimePart != null)
 				{
 					MemoryStream decoded = new MemoryStream();
@@ -251,7 +248,6 @@ namespace Priveren.Web.Mail
 			TextPart bodyPart = html ?? text;
 			result.isPlainText = html == null;
 			result.body = bodyPart == null ? "" : bodyPart.Text;
-			result.plainText = text == null ? "" : text.Text;
 			if (bodyPart != null && bodyPart.ContentType.Charset != null)
 			{
 				result.charSet = bodyPart.ContentType.Charset;
@@ -260,7 +256,7 @@ namespace Priveren.Web.Mail
 		}
 
 		// The leaf parts of a message with their part numbers.
-		internal static List<KeyValuePair<string, MimeEntity>> Parts(MimeMessage message)
+		private static List<KeyValuePair<string, MimeEntity>> Parts(MimeMessage message)
 		{
 			List<KeyValuePair<string, MimeEntity>> parts = new List<KeyValuePair<string, MimeEntity>>();
 			if (message.Body != null)
@@ -336,7 +332,6 @@ namespace Priveren.Web.Mail
 				message = new MimeMessage();
 				message.Date = new DateTimeOffset(date);
 				AddMailbox(message.From, from, encoding);
-				AddMailbox(message.ReplyTo, replyTo, encoding);
 				foreach (IAddress address in to)
 				{
 					AddMailbox(message.To, address, encoding);
@@ -390,12 +385,8 @@ namespace Priveren.Web.Mail
 
 		private static void AddMailbox(InternetAddressList list, IAddress address, Encoding encoding)
 		{
-			if (address == null)
-			{
-				return;
-			}
 			NimAddress nimAddress = address as NimAddress;
-			if (nimAddress != null && nimAddress.CharSet != null && nimAddress.CharSet.Length > 0)
+			if (nimAddress != null && nimAddress.CharSet != null)
 			{
 				encoding = GetEncoding(nimAddress.CharSet);
 			}
@@ -424,7 +415,7 @@ namespace Priveren.Web.Mail
 		// The charset's encoding, failing on characters it has no code for.
 		private static Encoding GetEncoding(string name)
 		{
-			return Encoding.GetEncoding(string.IsNullOrEmpty(name) ? "UTF-8" : name, EncoderFallback.ExceptionFallback, DecoderFallback.ReplacementFallback);
+			return Encoding.GetEncoding(name, EncoderFallback.ExceptionFallback, DecoderFallback.ReplacementFallback);
 		}
 	}
 }

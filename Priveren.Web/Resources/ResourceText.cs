@@ -11,9 +11,7 @@ namespace Priveren.Web.Resources
     /// </summary>
     public static class ResourceText
     {
-        internal const string BaseName = "Priveren.Web.Resources.Strings";
-
-        private static readonly ResourceManager Strings = new ResourceManager(BaseName, typeof(ResourceText).Assembly);
+        private static readonly ResourceManager Strings = new ResourceManager("Priveren.Web.Resources.Strings", typeof(ResourceText).Assembly);
 
         /// <summary>The text for the current UI culture, or the key when there is none.</summary>
         public static string GetString(string key)

@@ -63,28 +63,22 @@ namespace ComponentArt.Web.UI
 			base.DataBind();
 			keys.Clear();
 			rows.Clear();
-			DataSet data = DataSource as DataSet;
-			if (data == null || data.Tables.Count == 0 || levels.Count == 0)
-			{
-				return;
-			}
 			GridLevel level = levels[0];
-			DataTable table = data.Tables[0];
-			foreach (DataRow row in table.Rows)
+			foreach (DataRow row in ((DataSet)DataSource).Tables[0].Rows)
 			{
 				string[] cells = new string[level.Columns.Count];
 				for (int i = 0; i < cells.Length; i++)
 				{
 					cells[i] = Convert.ToString(row[level.Columns[i].DataField]);
 				}
-				keys.Add(string.IsNullOrEmpty(level.DataKeyField) ? cells[0] : Convert.ToString(row[level.DataKeyField]));
+				keys.Add(Convert.ToString(row[level.DataKeyField]));
 				rows.Add(cells);
 			}
 		}
 
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
-			GridLevel level = levels.Count > 0 ? levels[0] : new GridLevel();
+			GridLevel level = levels[0];
 			string id = ClientID;
 			if (SearchOnKeyPress)
 			{
@@ -131,7 +125,6 @@ namespace ComponentArt.Web.UI
   addRow: function (key, cells) {
    var tr = body.insertRow(-1); tr.setAttribute('data-key', key);
    for (var i = 0; i < cells.length; i++) { var td = tr.insertCell(-1); td.textContent = cells[i]; if (hidden[i]) td.style.display = 'none'; }
-   return tr;
   },
   removeRow: function (key) { pick(true).forEach(function (tr) { if (tr.getAttribute('data-key') == String(key)) body.removeChild(tr); }); },
   search: function (text) {

@@ -14,9 +14,8 @@
 //   tree.selectItem(id, callHandler)     selects the item (and opens its parents); true: also calls the click handler
 //   tree.getSelectedItemId()             id of the selected item, or ''
 //   tree.getItemText(id) / tree.setItemText(id, html)
-//   tree.getItemTooltip(id)
-//   tree.getUserData(id, name) / tree.setUserData(id, name, value)
-//   tree.getParentId(id) / tree.getChildIds(id) / tree.getAllIds()
+//   tree.getUserData(id, name)
+//   tree.getParentId(id) / tree.getChildIds(id)
 //   tree.findItem(text)                  id of the first item whose text (tags removed, trimmed) equals text, ignoring case; or ''
 //   tree.addItem(parentId, id, html, images, userdata)
 //                                        adds a child at the end; images: [im0, im1, im2]; userdata: { name: value }
@@ -49,9 +48,8 @@ FolderTree.prototype.load = function (url, done) {
     self.root.ul = document.createElement('ul');
     self.root.ul.className = 'folderTree';
     self.container.appendChild(self.root.ul);
-    var tree = doc.documentElement;
-    if (tree) self.readItems(tree, self.root);
-    if (done) done();
+    self.readItems(doc.documentElement, self.root);
+    done();
   };
   xhr.send(null);
 };
@@ -131,17 +129,9 @@ FolderTree.prototype.setItemText = function (id, html) {
   if (this.items[id]) this.items[id].label.innerHTML = html;
 };
 
-FolderTree.prototype.getItemTooltip = function (id) {
-  return this.items[id] ? this.items[id].label.title : '';
-};
-
 FolderTree.prototype.getUserData = function (id, name) {
   var item = this.items[id];
   return item && item.userdata[name] != null ? item.userdata[name] : '';
-};
-
-FolderTree.prototype.setUserData = function (id, name, value) {
-  if (this.items[id]) this.items[id].userdata[name] = value;
 };
 
 FolderTree.prototype.getParentId = function (id) {

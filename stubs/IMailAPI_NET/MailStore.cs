@@ -25,18 +25,14 @@ namespace IMailAPI_NET
 		}
 
 		// The domain folder's name for a host name: the folder of that name when the tree has one,
-		// else the default domain (for host names such as localhost).
-		internal static string ResolveDomain(string mailRoot, string hostName, string defaultDomain)
-		{
-			string name = (hostName ?? "").ToLowerInvariant();
-			if (name.Length > 0 && Directory.Exists(Path.Combine(mailRoot, name)))
-				return name;
-			return string.IsNullOrEmpty(defaultDomain) ? name : defaultDomain.ToLowerInvariant();
-		}
-
+		// else the DefaultDomain setting (for host names such as localhost).
 		internal static string ResolveDomain(string hostName)
 		{
-			return ResolveDomain(MailRoot, hostName, Setting("DefaultDomain"));
+			string name = (hostName ?? "").ToLowerInvariant();
+			if (name.Length > 0 && Directory.Exists(Path.Combine(MailRoot, name)))
+				return name;
+			string defaultDomain = Setting("DefaultDomain");
+			return string.IsNullOrEmpty(defaultDomain) ? name : defaultDomain.ToLowerInvariant();
 		}
 
 		// "name" or "name@domain" -> "name", lower case: the account folder's name.

@@ -256,8 +256,6 @@ namespace IMailAPI_NET
 		{
 			if (on)
 				location = code;
-			else if (location == code)
-				location = "";
 		}
 
 		public bool Contains

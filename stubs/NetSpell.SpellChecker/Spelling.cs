@@ -29,14 +29,13 @@ namespace NetSpell.SpellChecker
 		private readonly ArrayList suggestions = new ArrayList();
 		private readonly ArrayList ignoreList = new ArrayList();
 		private readonly Hashtable replaceList = new Hashtable();
-		private WordDictionary dictionary = new WordDictionary();
 
 		public string Text
 		{
 			get { return text; }
 			set
 			{
-				text = value ?? string.Empty;
+				text = value;
 				words = Split(text);
 			}
 		}
@@ -51,7 +50,7 @@ namespace NetSpell.SpellChecker
 
 		public string CurrentWord
 		{
-			get { return WordIndex >= 0 && WordIndex < words.Count ? words[WordIndex].Value : string.Empty; }
+			get { return WordIndex < words.Count ? words[WordIndex].Value : string.Empty; }
 		}
 
 		public ArrayList Suggestions
@@ -70,26 +69,17 @@ namespace NetSpell.SpellChecker
 			get { return replaceList; }
 		}
 
-		public WordDictionary Dictionary
-		{
-			get { return dictionary; }
-			set { dictionary = value; }
-		}
+		public WordDictionary Dictionary { get; set; }
 
 		/// <summary>Kept only: this engine has no dialog of its own.</summary>
 		public bool ShowDialog { get; set; }
 
 		/// <summary>
-		/// Checks from WordIndex on. Stops at a doubled or misspelled word (WordIndex then points at it)
-		/// and returns false; at the end of the text WordIndex is left on the last word, EndOfText is
-		/// raised and true returned.
+		/// Checks from WordIndex on. Stops at a doubled or misspelled word (WordIndex then points at it);
+		/// at the end of the text WordIndex is left on the last word and EndOfText is raised.
 		/// </summary>
-		public bool SpellCheck()
+		public void SpellCheck()
 		{
-			if (WordIndex < 0)
-			{
-				WordIndex = 0;
-			}
 			while (WordIndex < words.Count)
 			{
 				string word = CurrentWord;
@@ -107,15 +97,15 @@ namespace NetSpell.SpellChecker
 					{
 						DoubledWord(this, new SpellingEventArgs());
 					}
-					return false;
+					return;
 				}
-				else if (!dictionary.Contains(word))
+				else if (!Dictionary.Contains(word))
 				{
 					if (MisspelledWord != null)
 					{
 						MisspelledWord(this, new SpellingEventArgs());
 					}
-					return false;
+					return;
 				}
 				else
 				{
@@ -127,14 +117,13 @@ namespace NetSpell.SpellChecker
 			{
 				EndOfText(this, EventArgs.Empty);
 			}
-			return true;
 		}
 
 		/// <summary>Fills Suggestions with the dictionary's suggestions for CurrentWord.</summary>
 		public void Suggest()
 		{
 			suggestions.Clear();
-			suggestions.AddRange(dictionary.Suggest(CurrentWord));
+			suggestions.AddRange(Dictionary.Suggest(CurrentWord));
 		}
 
 		/// <summary>Passes over the current word once.</summary>
@@ -156,11 +145,10 @@ namespace NetSpell.SpellChecker
 		/// <summary>Puts replacement in place of the current word in Text and moves past it.</summary>
 		public void ReplaceWord(string replacement)
 		{
-			if (WordIndex < 0 || WordIndex >= words.Count)
+			if (WordIndex >= words.Count)
 			{
 				return;
 			}
-			replacement = replacement ?? string.Empty;
 			Match current = words[WordIndex];
 			Text = text.Substring(0, current.Index) + replacement + text.Substring(current.Index + current.Length);
 			WordIndex += Split(replacement).Count;
@@ -169,7 +157,7 @@ namespace NetSpell.SpellChecker
 		/// <summary>Replaces the current word and, through the replace list, every later one like it.</summary>
 		public void ReplaceAllWord(string replacement)
 		{
-			replaceList[CurrentWord] = replacement ?? string.Empty;
+			replaceList[CurrentWord] = replacement;
 			ReplaceWord(replacement);
 		}
 

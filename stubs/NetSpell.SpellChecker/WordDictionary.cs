@@ -14,17 +14,11 @@ namespace NetSpell.SpellChecker.Dictionary
 		private readonly Hashtable userWords = new Hashtable();
 		private WordList wordList;
 
-		public WordDictionary()
-		{
-			DictionaryFolder = string.Empty;
-			DictionaryFile = "en_US.dic";
-		}
-
 		/// <summary>The folder that holds DictionaryFile.</summary>
 		public string DictionaryFolder { get; set; }
 
 		/// <summary>The .dic file name inside DictionaryFolder.</summary>
-		public string DictionaryFile { get; set; }
+		public string DictionaryFile { get; } = "en_US.dic";
 
 		/// <summary>Kept only: user words live in UserWords, never in a file on the server.</summary>
 		public bool EnableUserFile { get; set; }
@@ -60,19 +54,11 @@ namespace NetSpell.SpellChecker.Dictionary
 					return true;
 				}
 			}
-			if (wordList == null)
-			{
-				Initialize();
-			}
 			return wordList.Check(word);
 		}
 
 		internal List<string> Suggest(string word)
 		{
-			if (wordList == null)
-			{
-				Initialize();
-			}
 			return new List<string>(wordList.Suggest(word));
 		}
 	}

@@ -73,11 +73,7 @@ namespace SmtpListener
 					case "EHLO":
 						Reply(stream, "250-localhost\r\n250 8BITMIME");
 						break;
-					case "HELO":
-						Reply(stream, "250 localhost");
-						break;
 					case "MAIL":
-					case "RSET":
 						recipients.Clear();
 						Reply(stream, "250 OK");
 						break;
@@ -94,9 +90,6 @@ namespace SmtpListener
 						recipients.Clear();
 						Reply(stream, "250 OK");
 						break;
-					case "NOOP":
-						Reply(stream, "250 OK");
-						break;
 					case "QUIT":
 						Reply(stream, "221 Bye");
 						return;
@@ -111,10 +104,7 @@ namespace SmtpListener
 		private static string Address(string command)
 		{
 			int start = command.IndexOf('<');
-			int end = command.IndexOf('>', start + 1);
-			if (start >= 0 && end > start)
-				return command.Substring(start + 1, end - start - 1).Trim();
-			return command.Substring(command.IndexOf(':') + 1).Trim();
+			return command.Substring(start + 1, command.IndexOf('>', start + 1) - start - 1);
 		}
 
 		// Each local account gets the message once, in its Main folder; other recipients are dropped.
