@@ -29,6 +29,46 @@ function PrepareSend() {
 function openSpellCheck() {
 	window.open('SpellCheck.aspx', 'SpellCheck', 'width=460,height=420,resizable=yes');
 }
+// Auto-suggest: while the user types in To, Cc or Bcc, the contacts of sContacts (written by the server when
+// the option is on) that hold the part after the last comma or semicolon are offered; taking one puts it in
+// that part with the name quoted, as Send's check wants it. Distribution lists (entries with the hidden list
+// marker, an HTML comment) are left out.
+function setupAutoSuggest() {
+	if (typeof sContacts == 'undefined') return;
+	var decoder = document.createElement('textarea'), entries = [], ids = ['txtTo', 'txtCC', 'txtBCC'];
+	for (var i = 0; i < sContacts.length; i++) {
+		if (sContacts[i].indexOf('\x3C!--') >= 0) continue;
+		decoder.innerHTML = sContacts[i];
+		entries.push(decoder.value);
+	}
+	var list = document.createElement('datalist');
+	list.id = 'contactSuggest';
+	document.body.appendChild(list);
+	for (i = 0; i < ids.length; i++) {
+		var box = document.getElementById(ids[i]);
+		box.setAttribute('list', list.id);
+		box.setAttribute('autocomplete', 'off');
+		box.oninput = function () { suggest(this, list, entries); };
+	}
+}
+function suggest(box, list, entries) {
+	var i, m, part;
+	for (i = 0; i < entries.length; i++) {
+		m = /^(.+?)\s*<([^>]*)>$/.exec(entries[i]);
+		if (m && box.value == box.suggestPrefix + entries[i]) box.value = box.suggestPrefix + '"' + m[1] + '" <' + m[2] + '>';
+	}
+	m = /^((?:.*[,;])?\s*)(.*)$/.exec(box.value);
+	box.suggestPrefix = m[1];
+	part = m[2].toLowerCase();
+	list.innerHTML = '';
+	for (i = 0; i < entries.length && part != ''; i++) {
+		if (entries[i].toLowerCase().indexOf(part) >= 0) {
+			var option = document.createElement('option');
+			option.value = m[1] + entries[i];
+			list.appendChild(option);
+		}
+	}
+}
 // After a round trip the server keeps recipients and subject in the hidden fields and the
 // attachment list in hdnAttachLabel: put them back on show.
 window.onload = function () {
@@ -40,6 +80,7 @@ window.onload = function () {
 	document.getElementById('divCc').style.display = document.getElementById('chkShowCc').checked ? 'block' : 'none';
 	document.getElementById('divBcc').style.display = document.getElementById('chkShowBcc').checked ? 'block' : 'none';
 	switchEditMode();
+	setupAutoSuggest();
 	var files = document.getElementById('hdnAttachLabel').value;
 	document.getElementById('lblFilePath').innerHTML = files;
 	document.getElementById('lblFilePathDiv').style.display = files != '' ? 'block' : 'none';

@@ -40,7 +40,7 @@ namespace Priveren.Web.Mail
 			get { return charSet; }
 		}
 
-		/// <summary>"Name &lt;addr&gt;" (the name quoted when it holds specials), or the address alone.</summary>
+		/// <summary>"Name &lt;addr&gt;" (the name quoted when it holds specials or a space), or the address alone.</summary>
 		public override string ToString()
 		{
 			if (displayName.Length == 0)
@@ -48,7 +48,7 @@ namespace Priveren.Web.Mail
 				return emailAddress;
 			}
 			string name = displayName;
-			if (name.IndexOfAny(Specials) >= 0)
+			if (name.IndexOfAny(Specials) >= 0 || name.IndexOf(' ') >= 0)
 			{
 				name = "\"" + name.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 			}

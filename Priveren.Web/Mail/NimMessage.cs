@@ -202,7 +202,10 @@ namespace Priveren.Web.Mail
 			return new byte[0];
 		}
 
-		/// <summary>A message read from a folder: its addresses, subject, date, body (HTML when it has one) and attachments.</summary>
+		/// <summary>
+		/// A message read from a folder: its addresses, subject, date, body and attachments. The body is HTML: the
+		/// message's HTML part, or else its text HTML-encoded with CRLF line ends inside &lt;pre&gt; (as the compose page reads it).
+		/// </summary>
 		internal static NimMessage FromMime(MimeMessage message)
 		{
 			NimMessage result = new NimMessage();
@@ -247,12 +250,18 @@ namespace Priveren.Web.Mail
 			}
 			TextPart bodyPart = html ?? text;
 			result.isPlainText = html == null;
-			result.body = bodyPart == null ? "" : bodyPart.Text;
+			result.body = bodyPart == null ? "" : html != null ? bodyPart.Text : PreformattedHtml(bodyPart.Text);
 			if (bodyPart != null && bodyPart.ContentType.Charset != null)
 			{
 				result.charSet = bodyPart.ContentType.Charset;
 			}
 			return result;
+		}
+
+		private static string PreformattedHtml(string text)
+		{
+			text = text.Replace("\r\n", "\n").Replace("\n", "\r\n");
+			return "<pre>" + text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</pre>";
 		}
 
 		// The leaf parts of a message with their part numbers.

@@ -77,27 +77,36 @@ namespace Priveren.Web.Tests.Compose
 			Assert.Contains("D", Path.GetFileNameWithoutExtension(file).Split('_')[1]);
 
 			b.Get("composemessage.aspx?Action=draft&Folder=Drafts&Seqnum=" + Seqnum("Drafts", file));
-			Assert.Equal("Ann Other <ann@elsewhere.test>", Browser.Field(b.Html, "txtTo"));
+			Assert.Equal("\"Ann Other\" <ann@elsewhere.test>", Browser.Field(b.Html, "txtTo"));
 			Assert.Equal("demo@example.com", Browser.Field(b.Html, "txtCC"));
 			Assert.Equal(subject, Browser.Field(b.Html, "txtSubject"));
 			Assert.Contains("<b>draft</b> body", Browser.Text(b.Html, "txtMessage"));
 		}
 
 		[Fact]
-		public void ReplyAndForwardFillRecipientAndPrefixedSubject()
+		public void ReplyToPlainTextKeepsItsLinesAndSendsToTheQuotedSender()
 		{
 			string subject = Unique("Original");
 			using (SmtpClient smtp = new SmtpClient("127.0.0.1", host.SmtpPort))
 			{
-				smtp.Send("someone@elsewhere.test", "demo@example.com", subject, "Original text");
+				smtp.Send(new MailMessage(new MailAddress("demo@example.com", "Alice Able"), new MailAddress("demo@example.com"))
+				{
+					Subject = subject, Body = "line one\r\nline two <b>\r\nline three"
+				});
 			}
 			string seqnum = Seqnum("Main", WaitForMessage("Main", subject, true));
 			Browser b = SignedIn();
 
 			b.Get("composemessage.aspx?Action=reply&Folder=INBOX&Seqnum=" + seqnum);
-			Assert.Contains("someone@elsewhere.test", Browser.Field(b.Html, "hdnTo"));
-			Assert.Equal(ResourceText.GetString("SubjectPrefixReply") + " " + subject, Browser.Field(b.Html, "hdnSubject"));
+			string to = Browser.Field(b.Html, "hdnTo");
+			Assert.Equal("\"Alice Able\" <demo@example.com>", to);
+			string reply = ResourceText.GetString("SubjectPrefixReply") + " " + subject;
+			Assert.Equal(reply, Browser.Field(b.Html, "hdnSubject"));
 			Assert.Equal("true", Browser.Field(b.Html, "hdnAnswered"));
+			string plain = Regex.Replace(Browser.Text(b.Html, "txtPlainText"), "\r\n?|\n", "\r\n");
+			Assert.Contains("line one\r\nline two <b>\r\nline three", plain);
+			b.Submit(new Dictionary<string, string> { { "txtTo", to }, { "txtSubject", reply }, { "chkPlainText", "on" }, { "txtPlainText", plain } }, "lnkSend");
+			Assert.Contains("line two <b>", WaitForMessage("Main", reply));
 
 			b.Get("composemessage.aspx?Action=forward&Folder=INBOX&Seqnum=" + seqnum);
 			Assert.Equal("", Browser.Field(b.Html, "hdnTo"));

@@ -109,7 +109,7 @@ namespace Priveren.Web.Tests.Mail
 			Assert.Equal(0, drafts.UnreadCount);
 			Assert.Equal(new[] { "Größe" }, Subjects(drafts));
 			IMessage read = drafts.GetMessage(1);
-			Assert.Equal("Demo User <demo@example.com>", read.From.ToString());
+			Assert.Equal("\"Demo User\" <demo@example.com>", read.From.ToString());
 			Assert.Equal("Bob", ((IAddress)read.To[0]).DisplayName);
 			Assert.Equal("hidden@example.org", ((IAddress)read.Bcc[0]).EmailAddress);
 			Assert.Equal("<p>Grüße</p>", read.Body);
@@ -215,7 +215,7 @@ namespace Priveren.Web.Tests.Mail
 					message.AddBccAddress(new NimAddress("", "hidden@example.org", null));
 					message.Subject = "Sent";
 					message.IsPlainText = true;
-					message.Body = "Hello";
+					message.Body = "Hello <you>\nBye";
 					sent = message.Send(user);
 				}
 				finally
@@ -230,7 +230,7 @@ namespace Priveren.Web.Tests.Mail
 			IMessage received = inbox.GetMessage(1);
 			Assert.Equal("Sent", received.Subject);
 			Assert.True(received.IsPlainText);
-			Assert.Equal("Hello", received.Body.TrimEnd());
+			Assert.Equal("<pre>Hello &lt;you&gt;\r\nBye\r\n</pre>", received.Body);
 			Assert.Equal(sent, File.ReadAllBytes(Path.Combine(account, "Main", "1_.eml")));
 		}
 	}
