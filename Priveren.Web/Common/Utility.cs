@@ -15,6 +15,7 @@ namespace Priveren.Web.Common
     {
         private static readonly string[] DisplayUnits = { "b", "kb", "mb", "gb", "tb", "pb" };
         private static readonly Regex EncodedWord = new Regex(@"=\?([^?\s]+)\?([BbQq])\?([^?\s]*)\?=", RegexOptions.Compiled);
+        private static readonly Regex ModBase64Run = new Regex("^[A-Za-z0-9+,]+$", RegexOptions.Compiled);
         private static readonly object LogLock = new object();
 
         /// <summary>Escapes text for XML content and attribute values.</summary>
@@ -108,17 +109,21 @@ namespace Priveren.Web.Common
                     continue;
                 }
                 int end = text.IndexOf('-', i + 1);
-                if (end < 0)
-                {
-                    end = text.Length;
-                }
+                string run = end < 0 ? "" : text.Substring(i + 1, end - i - 1);
                 if (end == i + 1)
                 {
                     sb.Append('&');
                 }
+                else if (run.Length % 4 == 1 || !ModBase64Run.IsMatch(run))
+                {
+                    // A "&" that opens no "&...-" run of modified base64 is the character itself.
+                    sb.Append('&');
+                    i++;
+                    continue;
+                }
                 else
                 {
-                    string b64 = text.Substring(i + 1, end - i - 1).Replace(',', '/');
+                    string b64 = run.Replace(',', '/');
                     b64 = b64.PadRight(b64.Length + (4 - b64.Length % 4) % 4, '=');
                     byte[] bytes = Convert.FromBase64String(b64);
                     sb.Append(Encoding.BigEndianUnicode.GetString(bytes, 0, bytes.Length - bytes.Length % 2));

@@ -57,10 +57,19 @@ function AddNewChildNode() {
   var id = tree.getSelectedItemId();
   if (!id || tree.getUserData(id, 'addable') != 'true') id = 'email';
   var name = window.prompt(sEnterFolderName, sNewFolderName);
-  if (!name) return;
+  if (!name || IsReservedName(name)) return;
   sPendingId = id;
   // The mail root's id is "email"; FolderAction takes "email/" + the parent folder.
   CallActionPage('addnew', name, id == 'email' ? 'email/' : id);
+}
+
+// The names of the inbox, drafts, sent and deleted folders, in any case, are refused with sReservedNameAlert.
+function IsReservedName(name) {
+  var reserved = [sInboxName, sDraftsName, sSentName, sDeletedName];
+  for (var i = 0; i < reserved.length; i++) {
+    if (name.toLowerCase() == reserved[i].toLowerCase()) { alert(sReservedNameAlert); return true; }
+  }
+  return false;
 }
 
 function AddNodeInTree(transport) {
@@ -76,7 +85,7 @@ function DisplayFolderNameEntry() {
   var id = tree.getSelectedItemId();
   if (!id || tree.getUserData(id, 'editable') != 'true') { alert(sSelectFolderToRename); return; }
   var name = window.prompt(sEnterFolderName, FolderName(id));
-  if (!name || name == FolderName(id)) return;
+  if (!name || name == FolderName(id) || IsReservedName(name)) return;
   sPendingId = id;
   CallActionPage('rename', name, id);
 }

@@ -107,7 +107,8 @@ namespace SmtpListener
 			return command.Substring(start + 1, command.IndexOf('>', start + 1) - start - 1);
 		}
 
-		// Each local account gets the message once, in its Main folder; other recipients are dropped.
+		// Each local account gets the message once, in its Main folder, and its folder's access time is set to
+		// now; other recipients are dropped.
 		private static void Deliver(List<string> recipients, byte[] message)
 		{
 			HashSet<string> accounts = new HashSet<string>();
@@ -119,7 +120,11 @@ namespace SmtpListener
 					continue;
 				string account = MailStore.AccountFolder(mailRoot, domain.ToLowerInvariant(), recipient);
 				if (File.Exists(Path.Combine(account, "user.xml")) && accounts.Add(account))
+				{
 					MailStore.Deliver(Path.Combine(account, "Main"), message);
+					// The web client's new-mail check reads the account folder's last access time.
+					Directory.SetLastAccessTime(account, DateTime.Now);
+				}
 			}
 		}
 

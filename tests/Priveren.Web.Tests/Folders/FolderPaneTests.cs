@@ -34,7 +34,8 @@ namespace Priveren.Web.Tests.Folders
 			Browser b = SignInNewAccount();
 			string reply = Folder(b, "addnew", "email/", "Projects");
 			Assert.Equal("success", Tag(reply, "result"));
-			Assert.Contains("id=\"email/Projects\"", b.Get("FoldersXML.aspx"));
+			string tree = b.Get("FoldersXML.aspx");
+			Assert.Contains("id=\"email/Projects\"", tree);
 
 			Assert.Equal(ResourceText.GetString("DuplicateFolderName"), Tag(Folder(b, "addnew", "email/", "Projects"), "result"));
 			Assert.Equal("Error: Invalid Folder", Tag(Folder(b, "addnew", "email/INBOX", "../escaped"), "result"));
@@ -44,6 +45,12 @@ namespace Priveren.Web.Tests.Folders
 			Assert.Equal("B&APw-cher", Tag(reply, "newid"));
 			Assert.True(Directory.Exists(Path.Combine(account, "Main", "B&APw-cher")));
 			Assert.Contains("id=\"email/INBOX/B&amp;APw-cher\" text=\"Bücher\"", b.Get("FoldersXML.aspx"));
+
+			// An "&" that opens no encoded run is kept as it is, and the tree still loads.
+			Assert.Equal("success", Tag(Folder(b, "addnew", "email/", "R&D"), "result"));
+			tree = b.Get("FoldersXML.aspx");
+			Assert.Contains("id=\"email/R&amp;D\" text=\"R&amp;amp;D\"", tree);
+			Assert.Contains("id=\"email/Projects\"", tree);
 		}
 
 		[Fact]
@@ -82,6 +89,10 @@ namespace Priveren.Web.Tests.Folders
 		{
 			Browser b = SignInNewAccount();
 			Assert.Equal("0", Tag(Folder(b, "checknewmail", "email/INBOX"), "count"));
+			// Long unread (relatime then leaves the access time alone), so only a delivery makes it new.
+			Directory.SetLastWriteTime(account, DateTime.Now.AddHours(-2));
+			Directory.SetLastAccessTime(account, DateTime.Now.AddHours(-1));
+			Assert.Equal("nothing has changed", Tag(Messages(b, "newmessagesavailable", "", ""), "result"));
 			using (SmtpClient smtp = new SmtpClient("127.0.0.1", host.SmtpPort))
 			{
 				smtp.Send("someone@elsewhere.test", name + "@example.com", "New", "Just arrived.");
@@ -90,6 +101,7 @@ namespace Priveren.Web.Tests.Folders
 			{
 				Thread.Sleep(200);
 			}
+			Assert.Equal("success", Tag(Messages(b, "newmessagesavailable", "", ""), "result"));
 			string reply = Folder(b, "checknewmail", "email/INBOX");
 			Assert.Equal("1", Tag(reply, "count"));
 			Assert.Contains("(1)", Tag(reply, "counttext"));
