@@ -62,6 +62,7 @@ user=""
 [ "$(id -u)" = 0 ] && user="user $(id -un) $(id -gn);"
 fcgi="include /etc/nginx/fastcgi_params;
       fastcgi_param HTTP_HOST \$http_host;
+      fastcgi_param SERVER_NAME \$host;
       fastcgi_param PATH_INFO \"\";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_pass 127.0.0.1:$PRIVEREN_FCGI_PORT;"

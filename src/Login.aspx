@@ -4,6 +4,8 @@
 <head>
 <title>Sign in</title>
 <script type="text/javascript">
+// Opened inside a frame (the session ended), the sign-in page takes the whole window, as Logout.aspx does.
+if (top != self) top.location.replace('Login.aspx');
 // A saved password (cookie iUserPwd) shows as stars; the server uses the saved one until the user types.
 function PopulatePassword(stars) {
 	document.getElementById('txtPassword').value = stars;

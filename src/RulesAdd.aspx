@@ -102,7 +102,7 @@ function ActionChanged() {
 <asp:Label id="lblError" runat="server" style="display:none" />
 <p><asp:Label id="lblInstruct1" runat="server" /></p>
 <p><asp:Label id="lblRuleName" runat="server" /> <asp:TextBox id="txtRuleName" runat="server" />
-<asp:Label id="lblError1" runat="server" /></p>
+<asp:Label id="lblError1" runat="server" EnableViewState="false" /></p>
 <p><asp:Label id="lblInstruct2" runat="server" /></p>
 <ComponentArt:ClientTemplate id="ScrollPopupTemplate" runat="server" />
 <ComponentArt:ClientTemplate id="LoadingFeedbackTemplate" runat="server" />
@@ -130,7 +130,7 @@ function ActionChanged() {
 <input type="button" id="btnAddConjunction" onclick="AddConjunction()" />
 <input type="button" id="btnDelete" onclick="DeleteCondition()" />
 </p>
-<p><asp:Label id="lblError2" runat="server" /></p>
+<p><asp:Label id="lblError2" runat="server" EnableViewState="false" /></p>
 <p><asp:Label id="lblInstruct3" runat="server" /></p>
 <p><asp:Label id="lblActionType" runat="server" />
 <select id="ddlAction" runat="server" onchange="ActionChanged()">
@@ -141,7 +141,7 @@ function ActionChanged() {
 	<option value="4"></option>
 </select>
 <asp:Label id="lblTarget" runat="server" /> <input type="text" id="txtTarget" runat="server" />
-<asp:Label id="lblError3" runat="server" /></p>
+<asp:Label id="lblError3" runat="server" EnableViewState="false" /></p>
 <asp:TextBox id="txtRulesAdd" runat="server" Visible="false" />
 </form>
 <script type="text/javascript">InitEditor();</script>

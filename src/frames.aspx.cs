@@ -139,10 +139,10 @@ namespace Priveren.Web.Client
 							// RuleID is the position in the collection, not a stored identifier.
 							// The client sends this index back for moveup, movedown and delete.
 							row[0]			= idx;
-							row[1]			= HttpUtility.HtmlEncode(rule.Name);
+							row[1]			= HttpUtility.HtmlEncode(HttpUtility.HtmlEncode(rule.Name));
 							row[2]			= GetActionString(rule.Action);
 							row[3]			= HttpUtility.HtmlEncode(HttpUtility.HtmlEncode(rule.ConditionString));
-							row[4]			= rule.Destination;
+							row[4]			= HttpUtility.HtmlEncode(HttpUtility.HtmlEncode(rule.Destination));
 							data.Tables[0].Rows.Add( row );
 						}
 					}

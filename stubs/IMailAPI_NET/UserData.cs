@@ -70,7 +70,7 @@ namespace IMailAPI_NET
 
 		public string MessageCharSet { get { return Get("MessageCharSet", ""); } set { Set("MessageCharSet", value); } }
 		public bool ShowPreviewMessage { get { return GetBool("ShowPreviewMessage", true); } set { SetBool("ShowPreviewMessage", value); } }
-		// 0 = same window, 1 = new window
+		// 0 = new window, 1 = same window
 		public int ComposeIn { get { return GetInt("ComposeIn", 0); } set { SetInt("ComposeIn", value); } }
 		// 0 = HTML, 1 = plain text
 		public int ComposeStyle { get { return GetInt("ComposeStyle", 0); } set { SetInt("ComposeStyle", value); } }

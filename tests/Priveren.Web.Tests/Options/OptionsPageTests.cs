@@ -127,6 +127,7 @@ namespace Priveren.Web.Tests.Options
 				Uri location = response.Headers.Location;
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.Equal("http", location.Scheme);
+				Assert.Equal(host.BaseUrl.Host, location.Host);
 				Assert.Equal(port, location.Port.ToString());
 				Assert.Equal("/login.html?autosubmit=true", location.PathAndQuery);
 			}

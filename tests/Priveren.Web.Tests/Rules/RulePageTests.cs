@@ -27,17 +27,18 @@ namespace Priveren.Web.Tests.RulePages
 		{
 			Browser b = new Browser(host.BaseUrl);
 			b.SignIn();
-			Save(b, "RulesAdd.aspx", RuleXml(-1, "0", "Archive", "Bills & more",
+			Save(b, "RulesAdd.aspx", RuleXml(-1, "0", "Archive", "Bills & <more>",
 				Condition("RulesSubjectText", true, false, "invoice"), "AND", Condition("RulesFromAddress", false, true, "a&amp;b")));
 			Assert.EndsWith("/Rules.aspx", b.Url.AbsolutePath);
-			KeyValuePair<string, string[]> rule = Rows(b.Html).Single(r => WebUtility.HtmlDecode(r.Value[1]) == "Bills & more");
+			// The name reaches the page as text, not markup.
+			KeyValuePair<string, string[]> rule = Rows(b.Html).Single(r => r.Value[1] == "Bills &amp; &lt;more&gt;");
 			Assert.Equal(new[] { ResourceText.GetString("RulesActionOption0"), "Archive" }, new[] { rule.Value[2], rule.Value[4] });
 			Assert.Equal("Subject contains \"invoice\" AND From does not contain \"a&b\" (match case)", Decoded(rule.Value[3]));
 
 			// The edit page shows the rule; the text comes back as it was stored.
 			string edit = "RulesAdd.aspx?id=" + rule.Key;
 			b.Get(edit);
-			Assert.Equal("Bills & more", Browser.Field(b.Html, "txtRuleName"));
+			Assert.Equal("Bills & <more>", Browser.Field(b.Html, "txtRuleName"));
 			Assert.Equal(new[] { "1", "", "", "AND", "" }, Rows(b.Html)[1].Value);
 			Assert.Equal("a&b", WebUtility.HtmlDecode(Rows(b.Html)[2].Value[3]));
 			Save(b, edit, RuleXml(int.Parse(rule.Key), "0", "Inbox", "Bills", Condition("RulesBody", true, false, "a&amp;b"), "OR", Condition("RulesToAddress", true, false, "me")));
@@ -77,7 +78,10 @@ namespace Priveren.Web.Tests.RulePages
 			int count = Rows(b.Get("Rules.aspx")).Count;
 			string[] one = { Condition("RulesSubjectText", true, false, "z") };
 			Assert.Equal(ResourceText.GetString("RuleNameError"), Error(b, "lblError1", RuleXml(-1, "0", "Archive", "", one)));
-			Assert.Equal(ResourceText.GetString("RuleAddAnotherCondition"), Error(b, "lblError2", RuleXml(-1, "0", "Archive", "x", one[0], "AND")));
+			// The next save on the same page shows its own error only.
+			b.Submit(new Dictionary<string, string> { { "XMLRule", RuleXml(-1, "0", "Archive", "x", one[0], "AND") } }, "lnkSave");
+			Assert.Equal("", Browser.Text(b.Html, "lblError1"));
+			Assert.Equal(ResourceText.GetString("RuleAddAnotherCondition"), Browser.Text(b.Html, "lblError2"));
 			Assert.Equal(ResourceText.GetString("RuleMailboxInvalid"), Error(b, "lblError3", RuleXml(-1, "0", "me@example.com", "x", one)));
 			Assert.Equal(ResourceText.GetString("RuleEmailBlank"), Error(b, "lblError3", RuleXml(-1, "1", "", "x", one)));
 			Assert.Equal(ResourceText.GetString("RuleEmailInvalid"), Error(b, "lblError3", RuleXml(-1, "3", "Archive", "x", one)));
