@@ -54,8 +54,9 @@ function setupAutoSuggest() {
 function suggest(box, list, entries) {
 	var i, m, part;
 	for (i = 0; i < entries.length; i++) {
+		if (box.value != box.suggestPrefix + entries[i]) continue;
 		m = /^(.+?)\s*<([^>]*)>$/.exec(entries[i]);
-		if (m && box.value == box.suggestPrefix + entries[i]) box.value = box.suggestPrefix + '"' + m[1] + '" <' + m[2] + '>';
+		if (m) box.value = box.suggestPrefix + '"' + m[1] + '" <' + m[2] + '>';
 	}
 	m = /^((?:.*[,;])?\s*)(.*)$/.exec(box.value);
 	box.suggestPrefix = m[1];
