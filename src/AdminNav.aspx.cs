@@ -63,7 +63,7 @@ namespace Priveren.Web.Client
 					// strip off the cookie value.  should be right after the password
 					sWord = sWord.Substring(0,sWord.Length-sToken.Length);
 					
-					string aspForm = String.Format("<form method=\"post\" name=\"forumLogin\" action=\"{0}\">{1}<input type=\"hidden\" size=\"0\" name=\"sUsername\" value=\"{2}\">{3}<input type=\"hidden\" size=\"0\" name=\"sPassword\" value=\"{4}\">{5}<input type=\"hidden\" size=\"0\" name=\"sLanguage\" value=\"en\">{6}</form>{7}", sLogin, System.Environment.NewLine, Session["LoginName"].ToString(), System.Environment.NewLine, sWord, System.Environment.NewLine, System.Environment.NewLine, System.Environment.NewLine);
+					string aspForm = String.Format("<form method=\"post\" name=\"forumLogin\" action=\"{0}\">{1}<input type=\"hidden\" size=\"0\" name=\"sUsername\" value=\"{2}\">{3}<input type=\"hidden\" size=\"0\" name=\"sPassword\" value=\"{4}\">{5}<input type=\"hidden\" size=\"0\" name=\"sLanguage\" value=\"en\">{6}</form>{7}", sLogin, System.Environment.NewLine, System.Web.HttpUtility.HtmlAttributeEncode(Session["LoginName"].ToString()), System.Environment.NewLine, System.Web.HttpUtility.HtmlAttributeEncode(sWord), System.Environment.NewLine, System.Environment.NewLine, System.Environment.NewLine);
 					
 					Response.Write( aspForm );
 				}

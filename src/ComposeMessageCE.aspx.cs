@@ -99,6 +99,7 @@ using Priveren.Web.Resources;
         protected override void OnPreRender(EventArgs e)
         {
             txtMessage.CustomCulture = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
+            base.OnPreRender(e);
         }
 
         protected void Page_Load(object sender, EventArgs e)
@@ -230,10 +231,11 @@ using Priveren.Web.Resources;
             }
             else
             {
+                // A new message keeps the folder to return to, but no message of it: saving or
+                // sending must not delete or mark the message selected there.
                 if (Session["Folder"] != null)
                     hdnFolder.Value = (Session["Folder"]).ToString();
-                if (Session["SequenceNumber"] != null)
-                    hdnSeqnum.Value = (Session["SequenceNumber"]).ToString();
+                hdnSeqnum.Value = string.Empty;
             }
             hdnAttachmentClicked.Value = "false";
 
@@ -372,8 +374,8 @@ using Priveren.Web.Resources;
             // so the window closes properly.  It already has the history.go(-1) so
             // we need to just replace that with window.close().
 
-            if (hdnCloseWindow.Value == "true")
-                lnkCancel.Attributes.Add("onclick", "javascript:window.close();");
+            // hdnCloseWindow is set later on the first display, so the browser checks its value.
+            lnkCancel.Attributes.Add("onclick", "javascript:if (document.getElementById('" + hdnCloseWindow.ClientID + "').value == 'true') window.close();");
 
         }
 
@@ -932,7 +934,7 @@ using Priveren.Web.Resources;
             StringBuilder sb = new StringBuilder();
             sb.Append("var aLocalStrings = [");
                 sb.AppendFormat("['divOptionsText', '{0}']",
-                    ResourceText.GetString("OptionsHeaderText"));
+                    Utility.HandleJavascriptReservedChars(ResourceText.GetString("OptionsHeaderText")));
 
             sb.Append("];");
             sb.Append(Environment.NewLine);
@@ -1056,7 +1058,7 @@ using Priveren.Web.Resources;
             {
             }
             _fileList = null;
-            Session["fList"] = "";
+            Session["fList"] = new ArrayList();
         }
 
         protected void lnkCancel_Click(object sender, EventArgs e)
@@ -1071,11 +1073,11 @@ using Priveren.Web.Resources;
                 if (Session["show_preview_message"] != null &&
                     Session["show_preview_message"].ToString().ToLower() == "false")
                 {
-                    Response.Redirect("MsgList.aspx?Folder=" + hdnFolder.Value);
+                    Response.Redirect("MsgList.aspx?Folder=" + EncodeQueryValue(hdnFolder.Value));
                 }
                 else
                 {
-                    Response.Redirect("MsgListWPreview.aspx?Folder=" + hdnFolder.Value);
+                    Response.Redirect("MsgListWPreview.aspx?Folder=" + EncodeQueryValue(hdnFolder.Value));
                 }
             }
 
@@ -1097,14 +1099,6 @@ using Priveren.Web.Resources;
                 if (System.Web.HttpContext.Current.Cache[drafts] != null)
                 {
                     Cache.Remove(drafts);
-                }
-
-                if (hdnFolder.Value.ToString().ToLower() == "drafts")
-                {
-                    // When saving a draft we delete the existing draft and create a new one 
-                    // so that the file modified date will reflect the updated time of the draft.
-                    IMailFolder folder = mailSource.GetFolder(hdnFolder.Value);
-                    folder.DeleteMessage(hdnSeqnum.Value);
                 }
 
                 // Mail client must send the date and time that the local machine has.
@@ -1206,6 +1200,14 @@ using Priveren.Web.Resources;
                             Response.Write(UpdateDiskSpaceInfo(true, _message.Content.Length, hdnCloseWindow.Value));
                         }
                     }
+                }
+
+                if (hdnFolder.Value.ToString().ToLower() == "drafts")
+                {
+                    // When saving a draft we delete the existing draft once the new one is stored,
+                    // so that the file modified date will reflect the updated time of the draft.
+                    IMailFolder folder = mailSource.GetFolder(hdnFolder.Value);
+                    folder.DeleteMessage(hdnSeqnum.Value);
                 }
 
                 ClearAllFields();
@@ -1839,7 +1841,7 @@ using Priveren.Web.Resources;
 						sb.Append("<br>");
 					}
 
-					sb.Append(ResourceText.GetString("BodyHeaderSubject").ToString() + " " + _message.Subject); 
+					sb.Append(ResourceText.GetString("BodyHeaderSubject").ToString() + " " + HttpUtility.HtmlEncode(_message.Subject)); 
 					sb.Append("<br><br>");
             }
 
@@ -1928,7 +1930,7 @@ using Priveren.Web.Resources;
                 }
 
                 if ((newList.IndexOf(ar.EmailAddress) == -1) &&
-                       newAddress != fullEmailAddress &&
+                       ar.EmailAddress.ToLower() != fullEmailAddress &&
                        newAddress != shortEmailAddress)
 
                 {

@@ -93,7 +93,7 @@ namespace Priveren.Web.Client
 			{
 				IContactSource contactSource = (IContactSource) Session["contactSource"];
 				contactSource.deleteContact(contact, int.Parse(Session["folderId"].ToString()));
-				Response.Redirect("Contacts.aspx?cf=" + Session["folderId"]);
+				Response.Redirect("Contacts.aspx?cf=" + Session["folderId"], false);
 			}
 			catch(Exception x)
 			{

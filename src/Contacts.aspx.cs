@@ -45,9 +45,8 @@ namespace Priveren.Web.Client {
       lnkNewGroup.ToolTip = ResourceText.GetString("lnkNewGroup");
       lnkNewContact.Text = ResourceText.GetString("lnkNewContact");
       lnkNewContact.ToolTip = ResourceText.GetString("lnkNewContact");
-      String refUrl = Request.UrlReferrer.AbsoluteUri;
-      // Request.UrlReferrer is null when the request has no Referer header, and then this line
-      // throws.
+      // Request.UrlReferrer is null when the request has no Referer header.
+      String refUrl = Request.UrlReferrer != null ? Request.UrlReferrer.AbsoluteUri : null;
       Session["contactUrl"] = refUrl;
 
       IContactSource contactSource_ = (IContactSource)Session["contactSource"];

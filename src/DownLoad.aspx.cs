@@ -67,8 +67,8 @@ namespace Priveren.Web.Client {
 					aBytes = NimMessage.GetRawMessageBodyPart(udUser, sMailbox, nSequence, sPartReference, sEncoding);
 
 					// The file name is URL-encoded so that spaces and separators cannot break the
-					// header value.
-					Response.AddHeader("Content-disposition", "attachment; filename=" + HttpUtility.UrlEncode(sFileName));
+					// header value; browsers show the filename* form (RFC 6266) decoded.
+					Response.AddHeader("Content-disposition", "attachment; filename=" + HttpUtility.UrlEncode(sFileName) + "; filename*=UTF-8''" + Uri.EscapeDataString(sFileName ?? String.Empty));
 					Response.ContentType = "application/octet-stream";
 
 					// An empty part still produces an empty attachment response.

@@ -44,9 +44,8 @@ namespace Priveren.Web.Client
 			lblApologies.Text = ResourceText.GetString("lblApologies");
 			lblPageNotFound.Text = ResourceText.GetString("lblPageNotFound");
 			lblPageNotFoundSpelling.Text = ResourceText.GetString("lblPageNotFoundSpelling");
-			// Sets the literal text "ClickHereReturnMsg" on the link; it is not looked up through
-			// ResourceText like the labels above. The NavigateUrl is not set here.
-			hlPreviousPage.Text = "ClickHereReturnMsg";
+			// The link's NavigateUrl comes from the markup.
+			hlPreviousPage.Text = ResourceText.GetString("ClickHereReturnMsg");
 		}
 
 		#region Web Form Designer generated code

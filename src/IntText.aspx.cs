@@ -20,7 +20,7 @@ namespace Priveren.Web.Client
 			// Get string key from Query
 			string sKey = Request["key"];
 			
-			if (sKey.Length > 0)
+			if (sKey != null && sKey.Length > 0)
 			{
 				// Write lines to the browser output
 				Response.Write(GetCorrectString(sKey));

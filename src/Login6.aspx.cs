@@ -412,6 +412,9 @@ namespace Priveren.Web.Client
             SetCurrentLanguage(sLanguage, null);
 
             //proceed with normal login
+            // failed attempts are counted per user name for the whole site, not per session
+            string sAttemptsKey = "attempts" + sUsername.ToLower();
+            int iMaxAttempts = Convert.ToInt16(AppSettings.GetSetting("NumberOfLoginAttempts", "3"));
             try
             {
                 Utility.WriteToLog("Login Attempt: [" + sUsername + "]");
@@ -419,7 +422,8 @@ namespace Priveren.Web.Client
 
                 if (domain != null)
                 {
-                    if ( domain.IsAuthorizedUser( sUsername, sPassword ) )
+                    bool bLockedOut = Cache[sAttemptsKey] != null && (int)Cache[sAttemptsKey] >= iMaxAttempts;
+                    if ( !bLockedOut && domain.IsAuthorizedUser( sUsername, sPassword ) )
                     {
                         UserData userData = new UserData ( domain.HostName, sUsername );
 
@@ -464,8 +468,9 @@ namespace Priveren.Web.Client
                             Utility.WriteToLog("Login Successful: [" + sUsername + "] Language Used: " + ddlLanguage.SelectedValue);
 
                             userData.SetLastLogInTime();
+                            Cache.Remove(sAttemptsKey);
 
-                            Response.Redirect(FormsAuthentication.GetRedirectUrl(sUsername, false));
+                            Response.Redirect(FormsAuthentication.GetRedirectUrl(sUsername, false), false);
                         }
                         else
                         {
@@ -479,13 +484,15 @@ namespace Priveren.Web.Client
                         lblStatus.Text = ResourceText.GetString("InvalidLoginData");
                         BadLoginAttempt("Invalid Credentials:", sUsername, lblStatus.Text);
                         int iAttempts = 1;
-                        if (Session["attempts" + sUsername] != null)
+                        if (Cache[sAttemptsKey] != null)
                         {
-                            iAttempts += Convert.ToInt16(Session["attempts" + sUsername].ToString());
+                            iAttempts += (int)Cache[sAttemptsKey];
                         }
-                        Session["attempts" + sUsername] = iAttempts;
-                        if (iAttempts == Convert.ToInt16(AppSettings.GetSetting("NumberOfLoginAttempts", "3")))
+                        // the account stays locked until no attempt has been made for a session timeout
+                        Cache.Insert(sAttemptsKey, iAttempts, null, DateTime.Now.AddMinutes(Session.Timeout), System.Web.Caching.Cache.NoSlidingExpiration);
+                        if (iAttempts >= iMaxAttempts)
                         {
+                            lblMaxAttemptsReached.Visible = true;
                             return;
                         }
                     }

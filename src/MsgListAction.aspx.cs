@@ -194,7 +194,7 @@ namespace Priveren.Web.Client
                 StringBuilder xml = new StringBuilder();
                 xml.Append("<xml>");
                 xml.Append("<result>success</result>");
-                xml.AppendFormat("<folder>email/{0}</folder>", sFolder);
+                xml.AppendFormat("<folder>email/{0}</folder>", Utility.XMLEncode(sFolder));
                 xml.AppendFormat("<unread>{0}</unread>", newMessageCount);
                 xml.AppendFormat("<total>{0}</total>", count);
                 xml.AppendFormat("<search>{0}</search>", sSearchCount);

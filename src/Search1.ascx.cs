@@ -295,8 +295,8 @@ namespace Priveren.Web.Client
             DateTime firstDate = inputDate.Add(TimeSpan.FromDays(0-dayRange));
             DateTime secondDate = inputDate.Add(TimeSpan.FromDays(dayRange));
 
-            string firstSinceMonth = DateTimeFormatInfo.CurrentInfo.GetMonthName(firstDate.Month).Substring(0, 3).ToString();
-            string secondSinceMonth = DateTimeFormatInfo.CurrentInfo.GetMonthName(secondDate.Month).Substring(0, 3).ToString();
+            string firstSinceMonth = DateTimeFormatInfo.InvariantInfo.GetMonthName(firstDate.Month).Substring(0, 3).ToString();
+            string secondSinceMonth = DateTimeFormatInfo.InvariantInfo.GetMonthName(secondDate.Month).Substring(0, 3).ToString();
             searchCriteria += " SINCE \"" + firstDate.Day + "-" + firstSinceMonth +"-" + firstDate.Year + "\"";
             searchCriteria += " NOT SINCE \"" + secondDate.Day  + "-" + secondSinceMonth + "-" + secondDate.Year + "\"";
           }

@@ -70,6 +70,20 @@ namespace Priveren.Web.Client {
         }
 
         /// <summary>
+        /// The shared dictionary holds one user's words from LoadValues to SaveValues, so the
+        /// requests of this page run one at a time.
+        /// </summary>
+        private static readonly object DictionaryLock = new object();
+
+        public override void ProcessRequest(HttpContext context)
+        {
+            lock (DictionaryLock)
+            {
+                base.ProcessRequest(context);
+            }
+        }
+
+        /// <summary>
         /// The buttons stay enabled only for the "start" and "suggest" modes. Any other value,
         /// including an empty one, falls through to DisableButtons.
         /// </summary>

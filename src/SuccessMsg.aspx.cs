@@ -6,6 +6,7 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using Priveren.Web.Common;
 using Priveren.Web.Mail;
 using Priveren.Web.Resources;
 
@@ -102,11 +103,11 @@ namespace Priveren.Web.Client
             s.Append(Environment.NewLine);
             s.Append("   {");
             s.Append(Environment.NewLine);
-            s.Append("	 folder = '" + folder + "'");
+            s.Append("	 folder = '" + Utility.HandleJavascriptReservedChars(folder) + "'");
             s.Append(Environment.NewLine);
             s.Append("   }");
             s.Append(Environment.NewLine);
-            s.Append("   if ((folder.toLowerCase() == 'sent') && ('" + folder.ToLower() + "' != 'sent'))");
+            s.Append("   if ((folder.toLowerCase() == 'sent') && ('" + Utility.HandleJavascriptReservedChars(folder.ToLower()) + "' != 'sent'))");
             s.Append(Environment.NewLine);
             s.Append("   {");
             s.Append(Environment.NewLine);

@@ -57,13 +57,13 @@ namespace Priveren.Web.Client {
                 Response.Redirect("Login.aspx");
             }
 
-			// If no CustomException is stored, the cast or the member access throws. The label
-			// then shows that exception's message instead of the default text.
+			// If no CustomException is stored, the label keeps the default text.
 			try
 			{
 				// Exception Event
-				CustomException err = (CustomException) Session["LastException"];
-				lblError.Text = err.DisplayMessage;
+				CustomException err = Session["LastException"] as CustomException;
+				if (err != null)
+					lblError.Text = err.DisplayMessage;
 			}
             catch (Exception ex)
             {

@@ -77,9 +77,11 @@ namespace Priveren.Web.Client
 				string sFrameSizeKey = UserDataTheme.Name + "_" + "iMsgListSize";
 				// The stored size is used only when it is positive. A missing, zero or negative
 				// value gives the 275 default.
-				if (  Request.Cookies[sFrameSizeKey] != null &&  Convert.ToInt32(Request.Cookies[sFrameSizeKey].Value) > 0 )
+				// A value that is not a number gives the default too.
+				int iFrameSize;
+				if (  Request.Cookies[sFrameSizeKey] != null &&  Int32.TryParse(Request.Cookies[sFrameSizeKey].Value, out iFrameSize) && iFrameSize > 0 )
 				{
-					sResult = sResult.Replace("<msglist-frame-size>", Convert.ToInt32(Request.Cookies[sFrameSizeKey].Value).ToString());				
+					sResult = sResult.Replace("<msglist-frame-size>", iFrameSize.ToString());				
 				}
 				else
 				{

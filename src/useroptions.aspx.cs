@@ -285,7 +285,7 @@ namespace Priveren.Web.Client
 					PasswordCustVal.ErrorMessage = ResourceText.GetString("PwdThreeChars");
 				}
 				
-				else if(args.Value.ToString().Trim() != txtPwdRetype.Text)
+				else if(args.Value.ToString().Trim() != txtPwdRetype.Text.Trim())
 				{
 					args.IsValid = false;
 					PasswordCustVal.ErrorMessage = ResourceText.GetString("PwdMustMatch");
@@ -352,6 +352,10 @@ namespace Priveren.Web.Client
 					udUser.Forward = txtForwardAddress.Text;
 										
 					string strFolderName	= drpAutoRespondFolder.SelectedValue;
+
+					// mail api is using "INBOX" to refer to the Inbox folder, as on load
+					if (strFolderName.ToUpper().Equals("MAIN"))
+						strFolderName = "INBOX";
 
 					bool bChecked		= System.Convert.ToBoolean(ckAutoRespondEnable.Checked);
 

@@ -81,6 +81,22 @@ namespace Priveren.Web.Tests.Compose
 			Assert.Equal("demo@example.com", Browser.Field(b.Html, "txtCC"));
 			Assert.Equal(subject, Browser.Field(b.Html, "txtSubject"));
 			Assert.Contains("<b>draft</b> body", Browser.Text(b.Html, "txtMessage"));
+
+			// Saving it again fails on a subject its charset cannot carry: the stored draft stays.
+			b.Submit(new Dictionary<string, string> { { "txtSubject", "\u03a9 " + subject }, { "drpMessageCharset", "ISO-8859-15" } }, "lnkSaveDraft");
+			Assert.Contains(ResourceText.GetString("emailInvalidCharsetDraft"), b.Html);
+			Assert.True(File.Exists(file));
+		}
+
+		[Fact]
+		public void CancelInANewWindowClosesItAndTheFormStaysUsable()
+		{
+			Browser b = SignedIn();
+			b.Get("composemessage.aspx?CloseWindow=true");
+			Assert.Matches("<a [^>]*id=\"lnkCancel\"[^>]*window\\.close\\(\\)", b.Html);
+			b.Submit(null, "lnkCancel");
+			b.Upload(new Dictionary<string, string> { { "lbAddFile", "Attach" } }, "htmlInputFile", "after.txt", Encoding.ASCII.GetBytes("1"));
+			Assert.Contains("after.txt", Browser.Field(b.Html, "hdnAttachLabel"));
 		}
 
 		[Fact]

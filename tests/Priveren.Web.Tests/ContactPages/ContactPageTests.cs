@@ -27,6 +27,8 @@ namespace Priveren.Web.Tests.ContactPages
 			Browser b = new Browser(host.BaseUrl);
 			string folder = OpenContactsFolder(b);
 			Assert.Equal(ResourceText.GetString("Contacts"), Browser.Text(b.Html, "lblContacts"));
+			// Opened with no Referer, as a typed address is.
+			Assert.Equal(ResourceText.GetString("Contacts"), Browser.Text(b.Get("Contacts.aspx?cf=contacts/" + folder), "lblContacts"));
 
 			b.Submit(null, "lnkNewContact");
 			Assert.EndsWith("/ContactAdd.aspx", b.Url.AbsolutePath);

@@ -196,6 +196,9 @@ namespace Priveren.Web.Tests.Folders
 			frames = b.Get("msglistwpreview.aspx?folder=INBOX");
 			Assert.Contains("rows=\"300,*\"", frames);
 			Assert.Contains("<frame name=\"MsgList\" src=\"MsgList.aspx?folder=INBOX\">", frames);
+
+			b.Cookies.SetCookies(host.BaseUrl, name + "_iMsgListSize=tall");
+			Assert.Contains("rows=\"275,*\"", b.Get("msglistwpreview.aspx?folder=INBOX"));
 		}
 
 		[Fact]

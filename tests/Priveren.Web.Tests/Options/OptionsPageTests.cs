@@ -148,6 +148,13 @@ namespace Priveren.Web.Tests.Options
 			Assert.Contains("<form method=\"post\" name=\"forumLogin\" action=\"http://" + host.BaseUrl.Authority + "/IAdmin/login.asp\">", html);
 			Assert.Equal("demo", Browser.Field(html, "sUsername"));
 			Assert.Equal("demo", Browser.Field(html, "sPassword"));
+
+			string password = "a\"b<c>&d";
+			File.WriteAllText(AccountFile("user.xml"), File.ReadAllText(AccountFile("user.xml"))
+				.Replace("<Password>demo</Password>", "<Password>" + WebUtility.HtmlEncode(password) + "</Password>"));
+			b = SignedIn(password);
+			b.Get("useroptions.aspx");
+			Assert.Equal(password, Browser.Field(b.Get("AdminNav.aspx"), "sPassword"));
 		}
 
 		private Browser SignedIn(string password = "demo")

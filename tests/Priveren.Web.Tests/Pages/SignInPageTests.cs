@@ -53,6 +53,25 @@ namespace Priveren.Web.Tests.Pages
 		}
 
 		[Fact]
+		public void RepeatedWrongPasswordsLockTheAccountForEverySession()
+		{
+			string name = "lock" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+			string account = Path.Combine(host.MailRoot, "example.com", name);
+			Directory.CreateDirectory(Path.Combine(account, "Main"));
+			File.WriteAllText(Path.Combine(account, "user.xml"), "<user><Password>pw</Password></user>");
+			for (int i = 1; i <= 3; i++)
+			{
+				Browser wrong = new Browser(host.BaseUrl);
+				wrong.SignIn(name.ToUpper(), "wrong");
+				Assert.Equal(i == 3, wrong.Html.Contains("id=\"lblMaxAttemptsReached\""));
+			}
+			Browser b = new Browser(host.BaseUrl);
+			b.SignIn(name, "pw");
+			Assert.EndsWith("/Login.aspx", b.Url.AbsolutePath);
+			Assert.Contains("locked out", Browser.Text(b.Html, "lblMaxAttemptsReached"));
+		}
+
+		[Fact]
 		public void SignOutEndsTheSession()
 		{
 			Browser b = new Browser(host.BaseUrl);
@@ -86,10 +105,10 @@ namespace Priveren.Web.Tests.Pages
 		{
 			Browser b = new Browser(host.BaseUrl);
 			b.SignIn();
-			b.Get("IntText.aspx");
+			b.Get("Contacts.aspx?cf=none");
 			Assert.EndsWith("/error.aspx", b.Url.AbsolutePath);
 			Assert.Equal(ResourceText.GetString("lblErrorPageMsg"), Browser.Text(b.Html, "lblErrorPageMsg"));
-			Assert.Contains("Object reference", Browser.Text(b.Html, "lblError"));
+			Assert.Contains("Input string", Browser.Text(b.Html, "lblError"));
 		}
 
 		[Fact]
