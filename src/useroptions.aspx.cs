@@ -392,7 +392,7 @@ namespace Priveren.Web.Client
 
 					if(txtNewPwd.Text.Trim() != "")
 					{
-						udUser.Password		= txtNewPwd.Text;                      
+						udUser.Password		= txtNewPwd.Text.Trim();                      
 					}
 
 					udUser.SaveUser();
@@ -400,7 +400,7 @@ namespace Priveren.Web.Client
 					if(txtNewPwd.Text.Trim() != "")
 					{
 						String strNewPwd;
-						strNewPwd			= txtNewPwd.Text;
+						strNewPwd			= txtNewPwd.Text.Trim();
 						udUser.Password		= strNewPwd;
 						strNewPwd			+= Session["SecToken"].ToString();
 						Session["Word"]		= CryptoUtil.EncryptTripleDES(strNewPwd);

@@ -87,7 +87,7 @@ namespace Priveren.Web.Tests.Options
 			Assert.Equal(ResourceText.GetString("PwdFillOutBoth"), Browser.Text(Save(b, "", "abcd"), "RetypePwdCustVal"));
 			Assert.EndsWith("/default.aspx", SignedIn("demo").Url.AbsolutePath);
 
-			Save(b, "n3wpass", "n3wpass");
+			Save(b, " n3wpass ", " n3wpass ");
 			Assert.EndsWith("/default.aspx", SignedIn("n3wpass").Url.AbsolutePath);
 			Assert.EndsWith("/Login.aspx", SignedIn("demo").Url.AbsolutePath);
 		}
