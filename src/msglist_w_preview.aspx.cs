@@ -75,9 +75,8 @@ namespace Priveren.Web.Client
 				// The cookie key is per user, for example "jsmith_iMsgListSize", so users who
 				// share a browser keep their own sizes.
 				string sFrameSizeKey = UserDataTheme.Name + "_" + "iMsgListSize";
-				// The stored size is used only when it is positive. A missing, zero or negative
-				// value gives the 275 default.
-				// A value that is not a number gives the default too.
+				// The stored size is used only when it is positive. A missing, zero, negative or
+				// non-numeric value gives the 275 default.
 				int iFrameSize;
 				if (  Request.Cookies[sFrameSizeKey] != null &&  Int32.TryParse(Request.Cookies[sFrameSizeKey].Value, out iFrameSize) && iFrameSize > 0 )
 				{
