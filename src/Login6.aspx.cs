@@ -412,11 +412,11 @@ namespace Priveren.Web.Client
             SetCurrentLanguage(sLanguage, null);
 
             //proceed with normal login
-            // failed attempts are counted per user name for the whole site, not per session
-            string sAttemptsKey = "attempts" + sUsername.ToLower();
-            int iMaxAttempts = Convert.ToInt16(AppSettings.GetSetting("NumberOfLoginAttempts", "3"));
             try
             {
+                // failed attempts are counted per user name for the whole site, not per session
+                string sAttemptsKey = "attempts" + sUsername.ToLower();
+                int iMaxAttempts = Convert.ToInt16(AppSettings.GetSetting("NumberOfLoginAttempts", "3"));
                 Utility.WriteToLog("Login Attempt: [" + sUsername + "]");
                 DomainData domain = new DomainData(sServername);
 
