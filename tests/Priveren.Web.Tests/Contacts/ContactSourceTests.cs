@@ -160,7 +160,7 @@ namespace Priveren.Web.Tests.Contacts
             Assert.Equal(0, folder.Parent);
             Assert.Equal("dee@example.com", folder.Owner);
             Assert.False(folder.Shared);
-            // The same account when its name carries the domain (Login6 writes local@Domain).
+            // The same account when its name carries the domain (the sign-in page writes local@Domain).
             IContactFolder again = (IContactFolder)Assert.Single(Source("dee@example.com").getWriteableFolders().ToArray());
             Assert.Equal(folder.Id, again.Id);
             Assert.DoesNotContain(Source("eve").getFolders().ToArray(), f => ((IContactFolder)f).Id == folder.Id);
