@@ -22,7 +22,7 @@ namespace Priveren.Web.Client
 	/// <summary>
 	/// Login page of the web mail client.
 	/// </summary>
-    [Localize(Mode = default(LocalizeAttribute.LocalizeMode), ResourceBaseName = "Priveren.Web.Resources.Strings")]
+    [Localize(Mode = LocalizeAttribute.LocalizeMode.None, ResourceBaseName = "Priveren.Web.Resources.Strings")]
 	public partial class Login : System.Web.UI.Page
 	{
         #region UI controls 

@@ -18,7 +18,7 @@ using System.Drawing.Imaging;
 
 namespace Priveren.Web.Client
 {
-	[Priveren.Web.Resources.Localize(Mode = default(Priveren.Web.Resources.LocalizeAttribute.LocalizeMode), ResourceBaseName = "Priveren.Web.Resources.Strings")]
+	[Priveren.Web.Resources.Localize(Mode = Priveren.Web.Resources.LocalizeAttribute.LocalizeMode.None, ResourceBaseName = "Priveren.Web.Resources.Strings")]
 	public class Rules : System.Web.UI.Page
 	{
 		protected System.Web.UI.WebControls.Label lblHeader;

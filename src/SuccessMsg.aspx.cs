@@ -15,7 +15,7 @@ namespace Priveren.Web.Client
 	/// <summary>
 	/// Confirmation page shown after a message was sent.
 	/// </summary>
-    [Localize(Mode = default(LocalizeAttribute.LocalizeMode), ResourceBaseName = "Priveren.Web.Resources.Strings")]
+    [Localize(Mode = LocalizeAttribute.LocalizeMode.None, ResourceBaseName = "Priveren.Web.Resources.Strings")]
 	public partial class SuccessMsg : System.Web.UI.Page
 	{
         #region UI controls 
