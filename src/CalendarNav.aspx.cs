@@ -46,10 +46,10 @@ namespace Priveren.Web.Client
           }
         }
 
-        string lw = Context.Session["Word"].ToString();
+        string sWord = Context.Session["Word"].ToString();
         string sectoken = Context.Session["SecToken"].ToString();
-        lw = CryptoUtil.DecryptTripleDES(lw);
-        lw = lw.Substring(0, (lw.Length - sectoken.Length));
+        sWord = CryptoUtil.DecryptTripleDES(sWord);
+        sWord = sWord.Substring(0, (sWord.Length - sectoken.Length));
 
         // Keep the cookies on encrypted connections when both this page and the calendar server use SSL
         bool secureCookies = Request.IsSecureConnection && url.StartsWith("https://");
@@ -59,7 +59,7 @@ namespace Priveren.Web.Client
         u.Secure = secureCookies;
 
         HttpCookie p = new HttpCookie("myICalPassword");
-        p.Value = lw;
+        p.Value = sWord;
         p.Secure = secureCookies;
 
         Response.Cookies.Add(u);

@@ -1391,11 +1391,9 @@ using Priveren.Web.Resources;
             int numComma = 0;
             int quoteCount = 0;
             char prev = '\x00';
-            char istr;
 
-            foreach (char istr_loopVariable in list)
+            foreach (char istr in list)
             {
-                istr = istr_loopVariable;
                 if ((istr == '"') && (quoteCount == 0))
                 {
                     quoteCount++;

@@ -180,10 +180,10 @@ namespace Priveren.Web.Client
 				}
 
 				// get num messages per page, need to pass it back so we can update the statusbar
-				string iPageSize = "10";
+				string sPageSize = "10";
 				if(Session["num_messages_per_page"] != null ) 
 				{
-					iPageSize = Session["num_messages_per_page"].ToString();
+					sPageSize = Session["num_messages_per_page"].ToString();
 				}
 
 				string newMessageCount = Convert.ToString(folder.UnreadCount);
@@ -198,7 +198,7 @@ namespace Priveren.Web.Client
                 xml.AppendFormat("<unread>{0}</unread>", newMessageCount);
                 xml.AppendFormat("<total>{0}</total>", count);
                 xml.AppendFormat("<search>{0}</search>", sSearchCount);
-                xml.AppendFormat("<itemsperpage>{0}</itemsperpage>", iPageSize);
+                xml.AppendFormat("<itemsperpage>{0}</itemsperpage>", sPageSize);
                 xml.Append("</xml>");
 				Response.Write(xml.ToString());
 			}

@@ -100,14 +100,14 @@ namespace Priveren.Web.Client
 
         #region "HTTP Response Writing Methods"
 
-        private void DeleteRule(UserData udUser, int sID)
+        private void DeleteRule(UserData udUser, int iRuleID)
 		{
 			try
 			{						
 				RulesCollection rulesCollection = new RulesCollection(udUser.Name, udUser.Domain);
 				
 				// remove rule
-				rulesCollection.Remove(sID);
+				rulesCollection.Remove(iRuleID);
 
 				// update .rul file
 				rulesCollection.SaveRules();
@@ -120,14 +120,14 @@ namespace Priveren.Web.Client
 			}
 		}
 
-        private void MoveRuleUp(UserData udUser, int sID)
+        private void MoveRuleUp(UserData udUser, int iRuleID)
 		{
 			try
 			{						
 				RulesCollection rulesCollection = new RulesCollection(udUser.Name, udUser.Domain);
 				
 				// move rule up
-				rulesCollection.MoveUp(sID);
+				rulesCollection.MoveUp(iRuleID);
 
 				// update .rul file
 				rulesCollection.SaveRules();
@@ -141,14 +141,14 @@ namespace Priveren.Web.Client
 			}
 		}
 
-        private void MoveRuleDown(UserData udUser, int sID)
+        private void MoveRuleDown(UserData udUser, int iRuleID)
 		{
 			try
 			{						
 				RulesCollection rulesCollection = new RulesCollection(udUser.Name, udUser.Domain);
 				
 				// move rule down
-				rulesCollection.MoveDown(sID);
+				rulesCollection.MoveDown(iRuleID);
 
 				// update .rul file
 				rulesCollection.SaveRules();

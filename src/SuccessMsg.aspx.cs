@@ -117,16 +117,16 @@ namespace Priveren.Web.Client
             s.Append(Environment.NewLine);
             if (hdnCloseWindow.Value != "true")
             {
-                string bShowDetails = string.Empty;
+                string sShowDetails = string.Empty;
                 if (Session["show_preview_message"] != null && Session["show_preview_message"].ToString().ToLower() == "false")
                 {
-                    bShowDetails = "false";
+                    sShowDetails = "false";
                 }
                 else
                 {
-                    bShowDetails = "true";
+                    sShowDetails = "true";
                 }
-                if (bShowDetails == "true")
+                if (sShowDetails == "true")
                 {
                     s.Append("parent.top.frames['rightframe'].location.replace('msglistwpreview.aspx?folder=' + escape(folder));");
                 }

@@ -71,10 +71,10 @@ namespace Priveren.Web.Client
 			// Frame size value setting from Session
 
 			if( Session["User"] != null ){
-				UserData UserDataTheme = (UserData)Session["User"];
+				UserData udUser = (UserData)Session["User"];
 				// The cookie key is per user, for example "jsmith_iMsgListSize", so users who
 				// share a browser keep their own sizes.
-				string sFrameSizeKey = UserDataTheme.Name + "_" + "iMsgListSize";
+				string sFrameSizeKey = udUser.Name + "_" + "iMsgListSize";
 				// The stored size is used only when it is positive. A missing, zero, negative or
 				// non-numeric value gives the 275 default.
 				int iFrameSize;

@@ -15,7 +15,7 @@ namespace Priveren.Web.Mail
 	/// </summary>
 	internal class MailFolder : IMailFolder
 	{
-		private const string Letters = "SAD";
+		private const string FlagOrder = "SAD";
 
 		private MailSource source;
 		private string name;
@@ -254,7 +254,7 @@ namespace Priveren.Web.Mail
 				}
 			}
 			string result = "";
-			foreach (char letter in Letters)
+			foreach (char letter in FlagOrder)
 			{
 				if (letters.IndexOf(letter) >= 0)
 				{
