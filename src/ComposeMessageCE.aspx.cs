@@ -134,7 +134,7 @@ using Priveren.Web.Resources;
 
                 if (Request.Browser.Browser != null)
                 {
-                    string sBrowser = Request.Browser.Browser.ToString();
+                    string sBrowser = Request.Browser.Browser;
                     _browser = sBrowser.ToUpper(new CultureInfo("en-US", false));
 
                     if (_browser == "SAFARI" || _browser == "APPLEWEBKIT")
@@ -453,7 +453,7 @@ using Priveren.Web.Resources;
                                 }
 
                                 sAddress = HttpUtility.HtmlEncode(sAddress) +
-                                    sHiddenDelimitedOtherComponents.ToString();
+                                    sHiddenDelimitedOtherComponents;
                                 sAddress = sAddress.Replace("'", "&#39;");
                                 alAllContacts.Add(sAddress);
 
@@ -1194,7 +1194,7 @@ using Priveren.Web.Resources;
                     {
                         folder.AppendMessage("SEEN,DRAFT", null, _message.Content);
 
-                        if (hdnFolder.Value.ToString().ToLower() != "drafts")
+                        if (hdnFolder.Value.ToLower() != "drafts")
                         {
                             Response.Write(UpdateFolderCounts(false, "Drafts", "0", "1"));
                             Response.Write(UpdateDiskSpaceInfo(true, _message.Content.Length, hdnCloseWindow.Value));
@@ -1202,7 +1202,7 @@ using Priveren.Web.Resources;
                     }
                 }
 
-                if (hdnFolder.Value.ToString().ToLower() == "drafts")
+                if (hdnFolder.Value.ToLower() == "drafts")
                 {
                     // When saving a draft we delete the existing draft once the new one is stored,
                     // so that the file modified date will reflect the updated time of the draft.
@@ -1662,7 +1662,7 @@ using Priveren.Web.Resources;
             {
                 byte[] msg = _message.Send(userData);
 
-                if (hdnFolder.Value.ToString().ToLower() == "drafts")
+                if (hdnFolder.Value.ToLower() == "drafts")
                 {
                     // If we were in the Drafts folder we need to delete it after a successful send.
                     IMailFolder folder = mailSource.GetFolder(hdnFolder.Value);
@@ -1700,12 +1700,12 @@ using Priveren.Web.Resources;
 
                 // if the sent message is a draft message, then update the parents folder message count
                 // since we do not retransmit draft messages.
-                if (hdnFolder.Value.ToString().ToLower() == "drafts")
+                if (hdnFolder.Value.ToLower() == "drafts")
                 {
                     Response.Write(UpdateFolderCounts(false, "Drafts", "0", "-1"));
                 }
 
-                if (hdnAnswered.Value.ToString().ToLower() == "true")
+                if (hdnAnswered.Value.ToLower() == "true")
                 {
                     IMailFolder folder = mailSource.GetFolder(hdnFolder.Value);
                     folder.UpdateMessage((uint.Parse(hdnSeqnum.Value)), null, "ANSWERED");
@@ -1822,24 +1822,24 @@ using Priveren.Web.Resources;
                 // to the HTML browser preview window, but the rendering appeared
                 // to be dropped prior to posting into the edit client.
                 sb.Append("<br><br>" 
-                        + ResourceText.GetString("BodyHeaderOriginalMessage").ToString()
+                        + ResourceText.GetString("BodyHeaderOriginalMessage")
                         + "<br>");
 
-					sb.Append(ResourceText.GetString("BodyHeaderFrom").ToString() + " " + HttpUtility.HtmlEncode( _message.From.ToString() )); 
+					sb.Append(ResourceText.GetString("BodyHeaderFrom") + " " + HttpUtility.HtmlEncode( _message.From.ToString() )); 
 					sb.Append("<br>");
 					sSentDate = _message.Date.ToString( "G" ); 
-					sb.Append(ResourceText.GetString("BodyHeaderSent").ToString() + " " + sSentDate ); 
+					sb.Append(ResourceText.GetString("BodyHeaderSent") + " " + sSentDate ); 
 					sb.Append("<br>");
-					sb.Append(ResourceText.GetString("BodyHeaderTo").ToString() + " " + HttpUtility.HtmlEncode ( _BuildRecipientString(_message.To) )); 
+					sb.Append(ResourceText.GetString("BodyHeaderTo") + " " + HttpUtility.HtmlEncode ( _BuildRecipientString(_message.To) )); 
 					sb.Append("<br>");
 					
 					if (_message.Cc.Count > 0) 
 					{ 
-						sb.Append(ResourceText.GetString("BodyHeaderCc").ToString() + " " + HttpUtility.HtmlEncode( _BuildRecipientString(_message.Cc) )); 
+						sb.Append(ResourceText.GetString("BodyHeaderCc") + " " + HttpUtility.HtmlEncode( _BuildRecipientString(_message.Cc) )); 
 						sb.Append("<br>");
 					}
 
-					sb.Append(ResourceText.GetString("BodyHeaderSubject").ToString() + " " + HttpUtility.HtmlEncode(_message.Subject)); 
+					sb.Append(ResourceText.GetString("BodyHeaderSubject") + " " + HttpUtility.HtmlEncode(_message.Subject)); 
 					sb.Append("<br><br>");
             }
 
@@ -2040,7 +2040,7 @@ using Priveren.Web.Resources;
             IMailSource mailSource = (IMailSource)Session["mailSource"];
             IMailFolder mailFolder = mailSource.GetFolder(hdnFolder.Value);
 
-            _message = (IMessage)mailFolder.GetMessage(uniqueId);
+            _message = mailFolder.GetMessage(uniqueId);
         }
 
 

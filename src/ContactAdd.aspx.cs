@@ -174,7 +174,7 @@ namespace Priveren.Web.Client
 		{
 			lblHeader.Text = ResourceText.GetString("AddNewContact");
 		}
-		BrandSettings.BrandPage((Page)this);
+		BrandSettings.BrandPage(this);
 	}
 
 		#region Web Form Designer generated code

@@ -78,7 +78,7 @@ namespace Priveren.Web.Client {
       } else {
         lstContacts = contactSource_.getPublicContacts();
       }
-      IComparer ic = (IComparer)new WgsContactSortDisplay();
+      IComparer ic = new WgsContactSortDisplay();
       
       lstContacts.Sort(ic);
       lstContacts.TrimToSize();
@@ -259,7 +259,7 @@ namespace Priveren.Web.Client {
       sb.Append("</table>");
 
       litTable.Text = sb.ToString();
-      BrandSettings.BrandPage((Page)this);
+      BrandSettings.BrandPage(this);
 
     }
     /// <summary>

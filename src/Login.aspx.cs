@@ -256,8 +256,8 @@ namespace Priveren.Web.Client
         {
             //fetch version and date of publish
             Assembly assembly = Assembly.GetExecutingAssembly();
-            string sVersion = assembly.GetName().Name.ToString() + " Version: " + assembly.GetName().Version.ToString() + " ";
-            sVersion += "Created at: " + File.GetCreationTime(assembly.Location.ToString());
+            string sVersion = assembly.GetName().Name + " Version: " + assembly.GetName().Version.ToString() + " ";
+            sVersion += "Created at: " + File.GetCreationTime(assembly.Location);
             lblVersion.Text = "<!-- " + sVersion + " /-->";
         }
 

@@ -150,7 +150,7 @@ namespace Priveren.Web.Client
 			this.Page.RegisterStartupScript("ClientSideResourceStringsScript", script);
 
 			// Brand the page to match the look and feel of the application.
-			BrandSettings.BrandPage( ( System.Web.UI.Page ) this );
+			BrandSettings.BrandPage( this );
 		}
 
 		/// <summary>
@@ -286,31 +286,31 @@ namespace Priveren.Web.Client
 			// The single-letter codes match the six localized field names that lnkSave_Click maps
 			// back to the From, Subject, Sender, To, Body and Header flags. An unknown code is
 			// shown as it stands.
-			if (field.ToString() == "F")
+			if (field == "F")
 			{
 				return ResourceText.GetString("RulesFromAddress");
 			}
-			if (field.ToString() == "S")
+			if (field == "S")
 			{
 				return ResourceText.GetString("RulesSubjectText");
 			}
-			if (field.ToString() == "N")
+			if (field == "N")
 			{
 				return ResourceText.GetString("RulesSender");
 			}
-			if (field.ToString() == "T")
+			if (field == "T")
 			{
 				return ResourceText.GetString("RulesToAddress");
 			}
-			if (field.ToString() == "B")
+			if (field == "B")
 			{
 				return ResourceText.GetString("RulesBody");
 			}
-			if (field.ToString() == "H")
+			if (field == "H")
 			{
 				return ResourceText.GetString("RuleHeaderText");
 			}
-			return field.ToString();
+			return field;
 		}
 		
 		// Add the client side resource strings...

@@ -282,7 +282,7 @@ namespace Priveren.Web.Client
         {
           try
           {
-            int dayRange = int.Parse(ddlDate.SelectedValue.ToString());
+            int dayRange = int.Parse(ddlDate.SelectedValue);
 
             string enterDate = txtDate.Text;
             int firstSeparator = enterDate.IndexOf("/");
@@ -295,8 +295,8 @@ namespace Priveren.Web.Client
             DateTime firstDate = inputDate.Add(TimeSpan.FromDays(0-dayRange));
             DateTime secondDate = inputDate.Add(TimeSpan.FromDays(dayRange));
 
-            string firstSinceMonth = DateTimeFormatInfo.InvariantInfo.GetMonthName(firstDate.Month).Substring(0, 3).ToString();
-            string secondSinceMonth = DateTimeFormatInfo.InvariantInfo.GetMonthName(secondDate.Month).Substring(0, 3).ToString();
+            string firstSinceMonth = DateTimeFormatInfo.InvariantInfo.GetMonthName(firstDate.Month).Substring(0, 3);
+            string secondSinceMonth = DateTimeFormatInfo.InvariantInfo.GetMonthName(secondDate.Month).Substring(0, 3);
             searchCriteria += " SINCE \"" + firstDate.Day + "-" + firstSinceMonth +"-" + firstDate.Year + "\"";
             searchCriteria += " NOT SINCE \"" + secondDate.Day  + "-" + secondSinceMonth + "-" + secondDate.Year + "\"";
           }

@@ -203,7 +203,7 @@ namespace Priveren.Web.Client
 					// PULL TEXT FROM RESOURCE FILE
 					lblUserOptsAddToForwardTo.Text	= ResourceText.GetString("lblUserOptsAddToForwardTo");
 					lnkSave.Text					= ResourceText.GetString("lnkSaveOptions");
-					((WebControl)lnkSave).ToolTip	= ResourceText.GetString("lnkSaveOptionsTT");
+					lnkSave.ToolTip	= ResourceText.GetString("lnkSaveOptionsTT");
 					drpComposeIn.Items[0].Text		= ResourceText.GetString("ComposeInSameWindow");
 					drpComposeIn.Items[1].Text		= ResourceText.GetString("ComposeInNewWindow");
 					ckVacationMessageEnable.Text	= ResourceText.GetString("VacationMessageEnable");
@@ -259,7 +259,7 @@ namespace Priveren.Web.Client
 			ckAutoRespondEnable.Attributes.Add("onclick", "AutoResponderClick()");
 			ckVacationMessageEnable.Attributes.Add("onclick", "VacationMessageClick()");
 	
-			((WebControl)lnkSave).Attributes.Add("onclick", "PopHiddenFields();return ValidateData();");
+			lnkSave.Attributes.Add("onclick", "PopHiddenFields();return ValidateData();");
 			drpAutoRespondFolder.Attributes.Add("onclick", "PopHiddenFields();return ValidateData();");
 			drpAutoRespondFolder.Attributes.Add("onchange", "ARChanged();");
 
@@ -271,7 +271,7 @@ namespace Priveren.Web.Client
 
 		public void InvalidPasswordCheck(Object sender, ServerValidateEventArgs args)
 		{
-			if(args.Value.ToString().Trim() != "" && txtPwdRetype.Text.Trim() == "")
+			if(args.Value.Trim() != "" && txtPwdRetype.Text.Trim() == "")
 			{
 				args.IsValid = false;
 				PasswordCustVal.ErrorMessage = ResourceText.GetString("PwdFillOutBoth");
@@ -279,13 +279,13 @@ namespace Priveren.Web.Client
 			
 			else if(txtNewPwd.Text.Trim() != "")
 			{
-				if(args.Value.ToString().Length < 3)
+				if(args.Value.Length < 3)
 				{
 					args.IsValid = false;
 					PasswordCustVal.ErrorMessage = ResourceText.GetString("PwdThreeChars");
 				}
 				
-				else if(args.Value.ToString().Trim() != txtPwdRetype.Text.Trim())
+				else if(args.Value.Trim() != txtPwdRetype.Text.Trim())
 				{
 					args.IsValid = false;
 					PasswordCustVal.ErrorMessage = ResourceText.GetString("PwdMustMatch");
@@ -305,7 +305,7 @@ namespace Priveren.Web.Client
 
 		public void InvalidPasswordRetypeCheck(Object sender, ServerValidateEventArgs args)
 		{
-			if(txtNewPwd.Text.Trim() == "" && args.Value.ToString().Trim() != "")
+			if(txtNewPwd.Text.Trim() == "" && args.Value.Trim() != "")
 			{
 				args.IsValid = false;
 				RetypePwdCustVal.ErrorMessage = ResourceText.GetString("PwdFillOutBoth");
@@ -357,7 +357,7 @@ namespace Priveren.Web.Client
 					if (strFolderName.ToUpper().Equals("MAIN"))
 						strFolderName = "INBOX";
 
-					bool bChecked		= System.Convert.ToBoolean(ckAutoRespondEnable.Checked);
+					bool bChecked		= ckAutoRespondEnable.Checked;
 
 					try
 					{
@@ -387,8 +387,8 @@ namespace Priveren.Web.Client
 					}
 
 					udUser.Signature			= txtSignature.Value;
-					Session["signature_plain"]	= Server.HtmlDecode(txtSignature.Value).ToString();
-					Session["signature_html"]	= Server.HtmlDecode(txtSignature.Value).ToString().Replace("\r\n", "<br>");
+					Session["signature_plain"]	= Server.HtmlDecode(txtSignature.Value);
+					Session["signature_html"]	= Server.HtmlDecode(txtSignature.Value).Replace("\r\n", "<br>");
 
 					if(txtNewPwd.Text.Trim() != "")
 					{
