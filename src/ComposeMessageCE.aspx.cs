@@ -1708,7 +1708,7 @@ using Priveren.Web.Resources;
                 if (hdnAnswered.Value.ToLower() == "true")
                 {
                     IMailFolder folder = mailSource.GetFolder(hdnFolder.Value);
-                    folder.UpdateMessage((uint.Parse(hdnSeqnum.Value)), null, "ANSWERED");
+                    folder.UpdateMessage(uint.Parse(hdnSeqnum.Value), null, "ANSWERED");
                 }
 
                 ClearAllFields();
@@ -1749,8 +1749,7 @@ using Priveren.Web.Resources;
             {
                 newSubject = _message.Subject;
             }
-            string newSubject2 = SubjectPrefix + " " + newSubject;
-            hdnSubject.Value = newSubject2;
+            hdnSubject.Value = SubjectPrefix + " " + newSubject;
         }
 
         private void FormatMessageTextWithSignature(bool bIncludeOrigMsg, string sMessageType)
@@ -1773,7 +1772,7 @@ using Priveren.Web.Resources;
         private void FormatMessageText(string sMessageType)
         {
             bool bIncludeMessage = false;
-            switch ((sMessageType))
+            switch (sMessageType)
             {
                 case "reply":
                     {
@@ -1969,7 +1968,7 @@ using Priveren.Web.Resources;
                     partRef = ((IAttachment)attachments[i]).PartReference;
                     if (partRef != null && partRef.Length > 0)
                     {
-                        IAttachment IAttach = message.GetAttachment((partRef));
+                        IAttachment IAttach = message.GetAttachment(partRef);
                         if (IAttach != null)
                         {
                             _fileList.Add(IAttach);

@@ -66,7 +66,7 @@ namespace Priveren.Web.Client
             else
             {
                 lblNoClickMsg.Text = ResourceText.GetString("lblNoClickMsg2");
-                hypReturn.Text = hypReturn.Text = ResourceText.GetString("hypReturnText2");
+                hypReturn.Text = ResourceText.GetString("hypReturnText2");
                 
                 if (Session["save_to_sent_folder"] != null && Session["save_to_sent_folder"].ToString().ToLower() == "false")
                 {
