@@ -105,7 +105,7 @@ namespace Priveren.Web.Client
             string sPath = string.Empty;
 			string sParent = string.Empty;
             string[] arrPath;
-			decimal iSizeOfStuff = 0;
+			decimal dSize = 0;
 			string defaultUnits = string.Empty;
 			string defaultDisplayAmt = string.Empty;
 
@@ -113,9 +113,9 @@ namespace Priveren.Web.Client
 			//get all the SMTP mail boxes for a user
 			MailboxCollection mbxFolders = new MailboxCollection( udUser.Name, udUser.Domain );
 
-			iSizeOfStuff = mbxFolders.TotalSize();
-			defaultUnits = Utility.GetCorrectDisplayUnits(iSizeOfStuff);
-			defaultDisplayAmt = Utility.GetCorrectDisplayAmt(iSizeOfStuff, 1);
+			dSize = mbxFolders.TotalSize();
+			defaultUnits = Utility.GetCorrectDisplayUnits(dSize);
+			defaultDisplayAmt = Utility.GetCorrectDisplayAmt(dSize, 1);
 			defaultUnits = ResourceText.GetString(defaultUnits);
 
 			lblTotalFolderSize.Text = ResourceText.GetString("TotalSpaceUsed") + " " + defaultDisplayAmt + " " + defaultUnits;
@@ -160,10 +160,10 @@ namespace Priveren.Web.Client
 					}
 				}
 
-                iSizeOfStuff = mbxTemp.Size;
+                dSize = mbxTemp.Size;
 
-				defaultUnits = Utility.GetCorrectDisplayUnits(iSizeOfStuff);
-				defaultDisplayAmt = Utility.GetCorrectDisplayAmt(iSizeOfStuff, 1);
+				defaultUnits = Utility.GetCorrectDisplayUnits(dSize);
+				defaultDisplayAmt = Utility.GetCorrectDisplayAmt(dSize, 1);
 				defaultUnits = ResourceText.GetString(defaultUnits);
 				if( defaultUnits.Length == 1 )
 					defaultUnits += "&nbsp;";

@@ -68,8 +68,8 @@ public class UserOptionsAction : System.Web.UI.Page, IRequiresSessionState
   {
     string sOldFolder = Request["OldFolder"];
     string sNewFolder = Request["NewFolder"];
-    string sTbForwardToID = Request["ForwardTo"];
-    string sTbImTextID = Request["Message"];
+    string sForwardTo = Request["ForwardTo"];
+    string sMessage = Request["Message"];
     string sCheckedValue = Request["Checked"];
 
     // mail api is using "INBOX" to refer to the Inbox folder.
@@ -84,11 +84,11 @@ public class UserOptionsAction : System.Web.UI.Page, IRequiresSessionState
     bool bChecked = false;
     try{ bChecked = Convert.ToBoolean(sCheckedValue); udUser.EnableInfoMgr(sOldFolder, bChecked);}catch{}
 
-    if(bChecked && sTbForwardToID.Length > 0)
-      udUser.SetInfoMgrForward(sOldFolder, sTbForwardToID);
+    if(bChecked && sForwardTo.Length > 0)
+      udUser.SetInfoMgrForward(sOldFolder, sForwardTo);
 
-    if(bChecked && sTbImTextID.Length > 0)
-      udUser.SetInfoMgr(sOldFolder, sTbImTextID);
+    if(bChecked && sMessage.Length > 0)
+      udUser.SetInfoMgr(sOldFolder, sMessage);
 
     StringBuilder sbResult = new StringBuilder("<xml><result>");
     sbResult.AppendFormat("<Checked>{0}</Checked>", udUser.IsInfoMgr(sNewFolder));
