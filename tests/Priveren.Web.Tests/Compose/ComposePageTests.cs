@@ -1,4 +1,4 @@
-// Issue 11: compose, send, drafts, reply and forward, the sent page and the spell checker, through the started host.
+// Compose, send, drafts, reply and forward, the sent page and the spell checker, through the started host.
 using System;
 using System.Collections.Generic;
 using System.IO;

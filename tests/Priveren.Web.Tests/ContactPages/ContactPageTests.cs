@@ -1,4 +1,4 @@
-// Issue 8: the contact pages (Contacts, ContactAdd, ConfirmDelete, ContactsAddCompose) through the started host.
+// The contact pages (Contacts, ContactAdd, ConfirmDelete, ContactsAddCompose) through the started host.
 using System.Collections.Generic;
 using System.Data.Odbc;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 7: the folder pane's AJAX actions (FolderAction, MsgListAction), FoldersXML, the message list
+// The folder pane's AJAX actions (FolderAction, MsgListAction), FoldersXML, the message list
 // frameset (msglistwpreview.aspx) and DownLoad, through the started host. Each test signs in to an
 // account of its own, laid into the host's mail root, so that no test sees another's folders or mail.
 using System;

@@ -1,4 +1,4 @@
-// Issue 10: the options page, the auto-responder switch, the calendar and admin links, through the started host.
+// The options page, the auto-responder switch, the calendar and admin links, through the started host.
 // Each test puts the demo account's user.xml and infomgr.xml back as they were (the data folder is shared).
 using System;
 using System.Collections.Generic;

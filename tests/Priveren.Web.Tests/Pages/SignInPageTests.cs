@@ -1,4 +1,4 @@
-// Issue 6: sign-in, the frameset, Home, sign-out and the small pages, through the started host.
+// Sign-in, the frameset, Home, sign-out and the small pages, through the started host.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 9: the mail rule pages (Rules.aspx, RulesAdd.aspx, RulesAction.aspx) through the started host.
+// The mail rule pages (Rules.aspx, RulesAdd.aspx, RulesAction.aspx) through the started host.
 // A save posts XMLRule as RulesAdd.aspx's BuildXML writes it; moves and deletes post to RulesAction.aspx
 // as the Rules page's CallActionPage does.
 using System;
