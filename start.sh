@@ -89,6 +89,7 @@ http {
     index default.aspx;
     error_page 404 /FileNotFound.aspx;
     location ~ ^/stubs/(.+\.js)\$ { alias $root/stubs/\$1; }
+    location ^~ /javascript/ { alias /usr/share/javascript/; }
     location ~ \.(aspx|ascx|asmx|ashx|asax|axd|config|cs|csproj)\$ { $fcgi }
     location ~ ^/(bin|obj)/ { $fcgi }
   }

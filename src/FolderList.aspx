@@ -9,7 +9,7 @@
 /* The selected folder, which New, Rename and Delete act on. */
 #treeBox .selected { background: #cde; }
 </style>
-<script type="text/javascript" src="stubs/Prototype/prototype.js"></script>
+<script type="text/javascript" src="javascript/prototype/prototype.js"></script>
 <script type="text/javascript" src="stubs/FolderTree/foldertree.js"></script>
 <script type="text/javascript" src="script/folderlist.js"></script>
 </head>

@@ -6,7 +6,7 @@
 <head>
 <title>Rules</title>
 <style type="text/css">tr.selected { background: #cde; }</style>
-<script type="text/javascript" src="stubs/Prototype/prototype.js"></script>
+<script type="text/javascript" src="javascript/prototype/prototype.js"></script>
 <script type="text/javascript">
 // The rule picked in the grid (its RuleID, the rule's position), or null.
 function SelectedRuleID() {

@@ -4,7 +4,7 @@
 <html>
 <head>
 <title>Options</title>
-<script type="text/javascript" src="stubs/Prototype/prototype.js"></script>
+<script type="text/javascript" src="javascript/prototype/prototype.js"></script>
 <script type="text/javascript">
 // The auto-responder's and the vacation message's fields can be edited while their box is ticked.
 function AutoResponderClick() {
